@@ -1,0 +1,29 @@
+using Format.Engine.Formatting.Helpers;
+using Microsoft.SqlServer.TransactSql.ScriptDom;
+
+namespace Format.Engine.FragmentFixUp
+{
+    /// <summary>
+    /// Sample and Resample options begin at the SAMPLE keyword that the parser leaves outside the
+    /// fragment.
+    /// </summary>
+    class StatisticsOptionFixUp : IFragmentFixUp<StatisticsOption>
+    {
+        public void FixUp(StatisticsOption fragment)
+        {
+            FragmentHelpers.FixUpOptionFragmentStart(fragment);
+
+            if (fragment.OptionKind == StatisticsOptionKind.Sample ||
+                fragment.OptionKind == StatisticsOptionKind.Resample)
+            {
+                // Only the first non-comment token before the fragment is accepted, and only when
+                // it is SAMPLE.
+                TSqlParserToken sampleToken = fragment.GetNonWhitespaceTokensBeforeFragment()
+                    .FirstNonComment()
+                    .IfOfType("SAMPLE");
+
+                FragmentHelpers.ShiftFragmentStartToToken(fragment, sampleToken);
+            }
+        }
+    }
+}
