@@ -1,6 +1,5 @@
 using Microsoft.SqlServer.TransactSql.ScriptDom;
 using Format.Engine.Formatting.Helpers;
-using Format.Engine.Formatting.Interfaces;
 
 namespace Format.Engine.FragmentFixUp
 {

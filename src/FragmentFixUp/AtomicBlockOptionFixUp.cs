@@ -1,5 +1,4 @@
 using Microsoft.SqlServer.TransactSql.ScriptDom;
-using Format.Engine.Formatting.Interfaces;
 using Format.Engine.Formatting.Helpers;
 
 namespace Format.Engine.FragmentFixUp

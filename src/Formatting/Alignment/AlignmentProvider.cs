@@ -5,8 +5,6 @@ using Format.Engine.Formatting.Options;
 using Format.Engine.Formatting.Printing;
 using Format.Engine.Formatting.RuleCollection;
 using Format.Engine.Formatting.RuleCollection.Rules;
-using Format.Engine.Token;
-using Format.Engine.Token.Navigation;
 using JetBrains.Annotations;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
 using System.Collections.Generic;

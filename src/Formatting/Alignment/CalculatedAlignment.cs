@@ -1,5 +1,4 @@
 using Format.Engine.Formatting.RuleCollection.Rules;
-using Format.Engine.Token;
 using JetBrains.Annotations;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
 using System;

@@ -1,6 +1,5 @@
 using System.Linq;
 using Format.Engine.Formatting.Alignment.Trie;
-using Format.Engine.Formatting.Exceptions;
 using Format.Engine.Formatting.Helpers;
 using Format.Engine.Formatting.Options;
 using Format.Engine.Formatting.RuleCollection;

@@ -3,7 +3,6 @@ using System.Linq;
 using Format.Engine.Formatting.Alignment;
 using Format.Engine.Formatting.RuleCollection.Rules;
 using Format.Engine.Formatting.Alignment.Trie;
-using Format.Engine.Formatting.Exceptions;
 using Format.Engine.Formatting.Helpers;
 using Format.Engine.Formatting.Options;
 using Format.Engine.Formatting.RuleProviders.Common.AlignmentOption;

@@ -1,5 +1,4 @@
 using Format.Engine.Formatting.Alignment.Trie;
-using Format.Engine.Formatting.Exceptions;
 using Format.Engine.Formatting.Helpers;
 using Format.Engine.Formatting.Options;
 using Microsoft.SqlServer.TransactSql.ScriptDom;

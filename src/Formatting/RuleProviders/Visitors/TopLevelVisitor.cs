@@ -1,11 +1,6 @@
 using System.Threading;
 using Format.Engine.Formatting.Alignment.Trie;
 using Format.Engine.Formatting.Options;
-using Format.Engine.Formatting.RuleProviders.DataTypes;
-using Format.Engine.Formatting.RuleProviders.Fragments;
-using Format.Engine.Formatting.RuleProviders.Functions;
-using Format.Engine.Formatting.RuleProviders.QueryExpressions;
-using Format.Engine.Formatting.RuleProviders.Statements;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
 
 namespace Format.Engine.Formatting.RuleProviders.Visitors {
