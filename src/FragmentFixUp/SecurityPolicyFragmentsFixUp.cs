@@ -25,6 +25,14 @@ namespace Format.Engine.FragmentFixUp
             }
         }
 
+        public void FixUp(SecurityPredicateAction fragment)
+        {
+            // The parser starts an action at its function call, or at the target of a DROP; the
+            // start moves back to the ADD, ALTER or DROP keyword so the action covers its clause.
+            fragment
+                .ShiftFragmentStartToToken(TSqlTokenType.Add, TSqlTokenType.Alter, TSqlTokenType.Drop);
+        }
+
         public void FixUp(SecurityPolicyOption fragment)
         {
             // Moves the end of each option to its value.

@@ -75,6 +75,17 @@ namespace Format.Engine.Formatting.RuleProviders
         }
 
         /// <summary>
+        /// Lays out the parameters of one VALUES entry inside that entry's own parentheses.
+        /// </summary>
+        public void ProvideFor(ColumnEncryptionKeyValue fragment)
+        {
+            // The entry covers only what is inside its parentheses, so the opening parenthesis is
+            // the token just before it.
+            TSqlParserToken openingParen = fragment.GetNonWhitespaceTokensBeforeFragment().FirstNonComment().IfOfType(TSqlTokenType.LeftParenthesis);
+            _parenthesisedListRuleProvider.AlignListTo(fragment.Parameters, openingParen);
+        }
+
+        /// <summary>
         /// Lines up the equals signs of each key value parameter such as the master key name or
         /// algorithm.
         /// </summary>

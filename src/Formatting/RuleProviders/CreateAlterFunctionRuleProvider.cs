@@ -166,10 +166,10 @@ namespace Format.Engine.Formatting.RuleProviders
         {
             var tableToken =
                  fragment.GetNonWhitespaceTokens()
-                     .FirstTokenOfType(TSqlTokenType.Table);
+                     .FirstTokenOfType(TSqlTokenType.Return);
 
-            // Inline table-valued means the second token after TABLE is an opening parenthesis, as
-            // in RETURNS TABLE ( SELECT ... ).
+            // The fix-up starts the fragment at RETURN. Inline table-valued with parentheses means
+            // the second token is an opening parenthesis, as in RETURN ( SELECT ... ).
             bool isInlineTableValue = fragment.GetNonWhitespaceTokens().ElementAtOrDefault(1).IsOfType(TSqlTokenType.LeftParenthesis);
 
             if (isInlineTableValue)

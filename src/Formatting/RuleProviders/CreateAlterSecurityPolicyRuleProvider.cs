@@ -53,6 +53,35 @@ namespace Format.Engine.Formatting.RuleProviders
             }
         }
 
+        public void ProvideFor(SecurityPredicateAction fragment)
+        {
+            // Like an option, the action belongs to an enclosing security policy statement on the
+            // fragment stack; finding none throws.
+            var parentFragment = _alignments.FragmentStack.FirstOfTypeOrThrow(typeof(SecurityPolicyStatement));
+            var clauseBreakRule = _alignments.GetAlignmentSet(parentFragment).GetBreakerWithName("Clause");
+
+            // The fix-up starts the action at its ADD, ALTER or DROP keyword, so each action
+            // breaks there and lines up under the statement's first token.
+            var actionToken = fragment.GetNonWhitespaceTokens().FirstNonComment();
+            clauseBreakRule.BreakOn(actionToken);
+            _clauseAlignmentRuleProvider.AlignTo(fragment, parentFragment.GetNonWhitespaceTokens().FirstNonComment());
+
+            // The walk does not reach the action's children, so the function call is laid out
+            // here; a DROP has none.
+            if (fragment.FunctionCall != null)
+            {
+                _fragmentRuleProvider.ProvideFor(fragment.FunctionCall);
+                new FunctionCallRuleProvider(_alignments, _options).ProvideFor(fragment.FunctionCall);
+            }
+
+            // ON before the target gets a space on each side, even after the call's closing
+            // parenthesis.
+            var onToken = fragment.TargetObjectName.GetNonWhitespaceTokensBeforeFragment()
+                                  .FirstNonComment()
+                                  .IfOfType(TSqlTokenType.On);
+            _alignments.GetOrCreateAlignmentSet(onToken).SetWhitespace(new BeforeAndAfter(true));
+        }
+
         public void ProvideFor(SecurityPolicyOption fragment)
         {
             // The option belongs to an enclosing security policy statement on the fragment stack;

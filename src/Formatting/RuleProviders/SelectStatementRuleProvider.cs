@@ -80,6 +80,60 @@ namespace Format.Engine.Formatting.RuleProviders
                 list.AddAlignmentPoint(fragment.On.GetNonWhitespaceTokens().FirstNonComment());
         }
 
+        public void ProvideFor(QuerySpecification fragment)
+        {
+            var selectToken = fragment.GetNonWhitespaceTokens().FirstTokenOfType(TSqlTokenType.Select);
+            var alignmentSet = _alignments.GetOrCreateAlignmentSet(fragment);
+
+            VerticallyLinkedTokensRule alignedTokens;
+            // The query of a SELECT statement already has its "Clause" breaker and "Items" rules
+            // from ProvideFor(SelectStatement), where INTO and ON joined them. Any other query (a
+            // subquery, a CTE body, INSERT ... SELECT, each side of a UNION) gets its own here,
+            // because its clauses and row filter look them up on this set.
+            if (_alignments.FragmentStack.Parent is SelectStatement)
+            {
+                alignedTokens = alignmentSet.GetVerticalAlignerWithName("Items");
+                // Only a query that is a statement of its own collapses as DML; a subquery takes
+                // the subquery option. A query behind CTEs is not collapsed, as the CTE list
+                // always breaks before it.
+                if (!QueryExpressionHasCte(fragment))
+                    alignmentSet.SetCollapseForDml(_options);
+            }
+            else
+            {
+                alignmentSet.AddBreakRuleForClauses();
+                alignedTokens = SetUpBreakerAndGetVerticalAligner(fragment);
+            }
+
+            // The first select item starts the "Items" column that the FROM, WHERE, GROUP BY and
+            // ORDER BY items line up with, and the "Items" break rule sized by the select list
+            // breaks before it.
+            var firstItemToken = fragment.SelectElements.GetNonWhitespaceTokens().FirstNonComment();
+            alignmentSet.GetBreakerWithName("Items").BreakOn(firstItemToken);
+            alignedTokens.AddAlignmentPoint(firstItemToken);
+
+            // In INSERT ... SELECT the query is a clause of the INSERT, so under the same two
+            // options its first item also joins the column that the INSERT target starts.
+            if (QueryExpressionIsSubclause() && _options.VerticallyAlignClauseItems && _options.VerticallyAlignListItems)
+                _alignments.GetAlignmentSet(_alignments.FragmentStack.FirstOfType<InsertSpecification>())
+                           .GetVerticalAlignerWithName("Items")
+                           .AddAlignmentPoint(firstItemToken);
+
+            _listRuleProvider.AlignTo(fragment.SelectElements, selectToken);
+            _aliasRuleProvider.FormatAliases(fragment);
+
+            if (HasRowFilter(fragment))
+            {
+                // ALL or DISTINCT and TOP have no fragment in common, so the filter runs from the
+                // token after SELECT to the last token before the select list.
+                var filterTokenRange = new TokenRange(
+                    fragment.GetNonWhitespaceTokensAfterToken(selectToken).FirstNonComment(),
+                    fragment.SelectElements.GetNonWhitespaceTokensBeforeFragment().FirstNonComment());
+                var rowFilterRuleProvider = new RowFilterRuleProvider(_alignments, _options);
+                rowFilterRuleProvider.AddLineBreaksForRowFilter(fragment, filterTokenRange);
+            }
+        }
+
         private static bool HasRowFilter(QuerySpecification fragment) => fragment.TopRowFilter != null || fragment.UniqueRowFilter != UniqueRowFilter.NotSpecified;
 
         private VerticallyLinkedTokensRule SetUpBreakerAndGetVerticalAligner(QueryExpression fragment)
