@@ -13,7 +13,8 @@ namespace Format.Engine.FragmentFixUp
         {
             FragmentHelpers.FixUpOptionFragmentStart(fragment);
 
-            if (fragment.OptionKind == StatisticsOptionKind.Sample ||
+            if (fragment.OptionKind == StatisticsOptionKind.SamplePercent ||
+                fragment.OptionKind == StatisticsOptionKind.SampleRows ||
                 fragment.OptionKind == StatisticsOptionKind.Resample)
             {
                 // Only the first non-comment token before the fragment is accepted, and only when

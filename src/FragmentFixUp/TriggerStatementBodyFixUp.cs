@@ -22,7 +22,7 @@ namespace Format.Engine.FragmentFixUp
 
         private static bool IsLogonTrigger(IEnumerable<TriggerAction> triggerActions)
         {
-            return triggerActions.Any(action => action.TriggerActionType == TriggerActionType.Logon);
+            return triggerActions.Any(action => action.TriggerActionType == TriggerActionType.LogOn);
         }
     }
 }

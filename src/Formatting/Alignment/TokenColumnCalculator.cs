@@ -86,7 +86,7 @@ namespace Format.Engine.Formatting.Alignment
 			if (lastNewLineIndex >= 0)
 			{
 				return _previousAlignment.Token.Text
-					.TrueTextLength(startColumn: 0, options: _options, start: lastNewLineIndex);
+					.TrueTextLength(column: 0, layoutOptions: _options, fromIndex: lastNewLineIndex);
 			}
 			return _previousAlignment.ActualColumn + _previousAlignment.Token.Text
 					.TrueTextLength(_previousAlignment.ActualColumn, _options);

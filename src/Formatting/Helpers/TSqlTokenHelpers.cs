@@ -104,6 +104,14 @@ namespace Format.Engine.Formatting.Helpers
             return new TokenRange(openingToken, closingToken);
         }
 
+        /// <summary>
+        /// The same search around a list, from its first to its last fragment.
+        /// </summary>
+        internal static TokenRange SurroundingParentheses<TFragment>(this IList<TFragment> fragments) where TFragment : TSqlFragment
+        {
+            return fragments.AsTokenRange().AsFakeFragment(fragments.First().ScriptTokenStream).SurroundingParentheses();
+        }
+
         internal static TokenRange FinalParentheses(this TSqlFragment fragment)
         {
             // Both searches scan the fragment's tokens from the end, so each finds the last token

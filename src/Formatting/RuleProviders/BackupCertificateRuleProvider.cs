@@ -37,7 +37,7 @@ namespace Format.Engine.Formatting.RuleProviders
             var breakRule = scopedAlignment.AddBreakRuleForClauses();
             // The token just before the file fragment is taken only if it is an equals sign, so a
             // missing one leaves nothing to align there.
-            var equalToken = fragment.File.GetNonWhitespaceTokensBeforeFragment().FirstNonComment().IfOfType(TSqlTokenType.Equals);
+            var equalToken = fragment.File.GetNonWhitespaceTokensBeforeFragment().FirstNonComment().IfOfType(TSqlTokenType.EqualsSign);
             _alignments.AddRuleForEquals(equalToken, _options);
 
             var options = FixupOptions(fragment);

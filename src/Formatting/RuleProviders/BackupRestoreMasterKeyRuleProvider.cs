@@ -34,8 +34,8 @@ namespace Format.Engine.Formatting.RuleProviders
             _clauseAlignmentRuleProvider.AlignAfterFirstToken(fragment);
             // Each equals token is kept only if it directly precedes the fragment, which lets the
             // same code serve clauses written with or without one.
-            var keyEqualToken = fragment.File.GetNonWhitespaceTokensBeforeFragment().FirstNonComment().IfOfType(TSqlTokenType.Equals);
-            var passwordEqualToken = fragment.Password.GetNonWhitespaceTokensBeforeFragment().FirstNonComment().IfOfType(TSqlTokenType.Equals);
+            var keyEqualToken = fragment.File.GetNonWhitespaceTokensBeforeFragment().FirstNonComment().IfOfType(TSqlTokenType.EqualsSign);
+            var passwordEqualToken = fragment.Password.GetNonWhitespaceTokensBeforeFragment().FirstNonComment().IfOfType(TSqlTokenType.EqualsSign);
             _alignments.AddRuleForEquals(keyEqualToken, _options);
             _alignments.AddRuleForEquals(passwordEqualToken, _options);
         }
@@ -52,7 +52,7 @@ namespace Format.Engine.Formatting.RuleProviders
             var breakRule = scopedAlignment.AddBreakRuleForClauses();
             // The equals token before the encryption password is looked up the same way as the
             // others.
-            var fileEqualToken = fragment.EncryptionPassword.GetNonWhitespaceTokensBeforeFragment().FirstNonComment().IfOfType(TSqlTokenType.Equals);
+            var fileEqualToken = fragment.EncryptionPassword.GetNonWhitespaceTokensBeforeFragment().FirstNonComment().IfOfType(TSqlTokenType.EqualsSign);
             _alignments.AddRuleForEquals(fileEqualToken, _options);
             // The ENCRYPTION keyword is found by text because the search goes through the
             // identifier tokens before the password.

@@ -24,7 +24,7 @@ namespace Format.Engine.Formatting.RuleProviders
         {
             // Only a GO directly before the batch counts; a comment in between or another token
             // means no rule is added.
-            var goToken = fragment.GetNonWhitespaceTokensBeforeFragment().FirstNonComment().IfOfType(TSqlTokenType.GO);
+            var goToken = fragment.GetNonWhitespaceTokensBeforeFragment().FirstNonComment().IfOfType(TSqlTokenType.Go);
             if (goToken != null)
             {
                 var whiteSpaceAfterGO = fragment.GetNonWhitespaceTokensAfterToken(goToken).FirstOrDefault();

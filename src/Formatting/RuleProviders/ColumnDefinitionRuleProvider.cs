@@ -56,7 +56,7 @@ namespace Format.Engine.Formatting.RuleProviders
                         lineBreakingFragments.Add(new TokenRange(sparseToken, sparseToken).AsFakeFragment(fragment.ScriptTokenStream));
                         break;
                     }
-                    case SparseColumnOption.ColumnSet:
+                    case SparseColumnOption.ColumnSetForAllSparseColumns:
                     {
                         TSqlParserToken columnSetToken = fragment.GetNonWhitespaceTokens().FirstIdentifierToken("COLUMN_SET");
                         lineBreakingFragments.Add(new TokenRange(columnSetToken, columnSetToken).AsFakeFragment(fragment.ScriptTokenStream));
@@ -94,7 +94,7 @@ namespace Format.Engine.Formatting.RuleProviders
                 TSqlParserToken maskedToken = fragment.GetNonWhitespaceTokens().FirstIdentifierToken("MASKED");
                 // The masked range ends at the first right parenthesis after MASKED, with comments
                 // skipped, so the whole masking clause wraps as one unit.
-                TSqlParserToken lastMaskedToken = fragment.GetNonWhitespaceTokensAfterToken(maskedToken, removeComments: true).FirstTokenOfType(TSqlTokenType.RightParenthesis);
+                TSqlParserToken lastMaskedToken = fragment.GetNonWhitespaceTokensAfterToken(maskedToken).FirstTokenOfType(TSqlTokenType.RightParenthesis);
                 TSqlFragment maskedFragment = new TokenRange(maskedToken, lastMaskedToken).AsFakeFragment(fragment.ScriptTokenStream);
                 lineBreakingFragments.Add(maskedFragment);
                 // The masking function's parentheses are aligned to MASKED itself, not to the

@@ -78,7 +78,7 @@ namespace Format.Engine.Formatting.RuleProviders
                 // single table reference.
                 if (this._options.FromClauseFirstItemBreakType == BreakType.ChopIfLongOrMultipleItems && fragment.TableReferences.OfType<JoinTableReference>().Any<JoinTableReference>())
                 {
-                    this._alignments.GetOrCreateAlignmentSet(fragment).AddBreakRule(BreakType.ChopAlways, null, new int?(0)).BreakOn(arg2);
+                    this._alignments.GetOrCreateAlignmentSet(fragment).AddBreakRule(BreakType.ChopAlways, null, 0).BreakOn(arg2);
                 }
             }
             VerticallyLinkedTokensRule verticallyLinkedTokensRule;
@@ -184,13 +184,13 @@ namespace Format.Engine.Formatting.RuleProviders
             {
                 TSqlParserToken key = searchCondition.GetNonWhitespaceTokens().FirstNonComment();
                 // Zero whitespace is set on the first token of the condition.
-                _alignments.GetOrCreateAlignmentSet(key).SetWhitespace(new int?(0), false, false, new bool?(true));
+                _alignments.GetOrCreateAlignmentSet(key).SetWhitespace(0, false, false, true);
                 bool flag = ShouldTreatSearchConditionAsMultipleItems(searchCondition);
                 // An IN, AND/OR, BETWEEN or EXISTS condition counts as two items rather than one.
                 // This can make the first-item break rule trigger where a single comparison would
                 // stay on the WHERE line.
                 int value = flag ? 2 : 1;
-                _alignments.GetOrCreateAlignmentSet(clause).AddBreakRule(_options.WhereClauseFirstItemBreakType, null, new int?(value)).BreakOn(key);
+                _alignments.GetOrCreateAlignmentSet(clause).AddBreakRule(_options.WhereClauseFirstItemBreakType, null, value).BreakOn(key);
                 VerticallyLinkedTokensRule verticallyLinkedTokensRule = alignmentSet.GetVerticalAlignerWithName("Items");
                 // The condition's first token joins the shared "Items" column only when both
                 // clause-item and list-item alignment are enabled.
@@ -345,7 +345,7 @@ namespace Format.Engine.Formatting.RuleProviders
             breakerWithName.BreakOn(token2);
             // The first output column gets a break rule using the general first-list-item option,
             // with an item count of 0.
-            _alignments.GetOrCreateAlignmentSet(fragment).AddBreakRule(_options.FirstListItemBreakType, null, new int?(0)).BreakOn(fragment.SelectColumns.GetNonWhitespaceTokens<SelectElement>().FirstNonComment());
+            _alignments.GetOrCreateAlignmentSet(fragment).AddBreakRule(_options.FirstListItemBreakType, null, 0).BreakOn(fragment.SelectColumns.GetNonWhitespaceTokens<SelectElement>().FirstNonComment());
             // OUTPUT INTO columns are aligned to the OUTPUT keyword, not to the statement's first
             // token as in a plain OUTPUT clause.
             _outputListRuleProvider.AlignTo(fragment.SelectColumns, token, true);

@@ -153,9 +153,9 @@ namespace Format.Engine.Formatting.RuleProviders
             if (asToken != null)
             {
                 var asTokenAlignmentSet = _alignments.GetOrCreateAlignmentSet(asToken);
-                // Zero whitespace with left gluing keeps AS tight against the preceding token once
-                // the break is applied.
-                asTokenAlignmentSet.SetWhitespace(0, leftGluing: true);
+                // Zero whitespace adds no extra line or space before AS; the break comes from the
+                // clause breaker.
+                asTokenAlignmentSet.SetWhitespace(0);
                 _clauseAlignmentRuleProvider.AlignTo(asToken, firstToken, null);
             }
 

@@ -54,7 +54,7 @@ namespace Format.Engine.Formatting.RuleProviders
                 // both lists share one indent.
                 var createToken = fragment.GetNonWhitespaceTokens().FirstTokenOfType(TSqlTokenType.Create);
                 var includeToken =
-                    fragment.GetNonWhitespaceTokensBeforeFragment(fragment.IncludeColumns)
+                    fragment.IncludeColumns.GetNonWhitespaceTokensBeforeFragment()
                         .FirstIdentifierToken("INCLUDE");
                 parentAlignmentSet.BreakOn(includeToken);
                 _parenthesisedListRuleProvider.AlignListTo(fragment.IncludeColumns, createToken);
@@ -215,7 +215,7 @@ namespace Format.Engine.Formatting.RuleProviders
             {
                 // The search is limited to tokens before the options, which picks the WITH in
                 // front of them.
-                var with = fragment.GetNonWhitespaceTokensBeforeFragment(fragment.IndexOptions)
+                var with = fragment.IndexOptions.GetNonWhitespaceTokensBeforeFragment()
                     .FirstTokenOfType(TSqlTokenType.With);
 
                 // Forces spaces on both sides of WITH so it stays apart from the column list

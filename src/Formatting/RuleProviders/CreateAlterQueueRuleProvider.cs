@@ -72,7 +72,7 @@ namespace Format.Engine.Formatting.RuleProviders
             // parenthesis aligned to its name.
             _alignments.AddRuleForEquals(fragment, _options);
 
-            if (fragment.OptionKind == QueueOptionKind.PoisonMessageHandling)
+            if (fragment.OptionKind == QueueOptionKind.PoisonMessageHandlingStatus)
             {
                 var optionToken = fragment.GetNonWhitespaceTokens()
                     .FirstIdentifierToken("POISON_MESSAGE_HANDLING");

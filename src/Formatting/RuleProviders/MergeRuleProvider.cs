@@ -107,9 +107,8 @@ namespace Format.Engine.Formatting.RuleProviders
         public void ProvideFor(UpdateMergeAction fragment)
         {
             var setToken = fragment.GetNonWhitespaceTokens().FirstTokenOfType(TSqlTokenType.Set);
-            // SET items are aligned to the SET keyword and nudged when a WHERE clause also starts
-            // a new line.
-            _listRuleProvider.AlignTo(fragment.SetClauses, setToken, nudgeIfWhereAlsoOnNewLine: true);
+            // SET items are aligned to the SET keyword.
+            _listRuleProvider.AlignTo(fragment.SetClauses, setToken);
         }
 
         public void ProvideFor(InsertMergeAction fragment)

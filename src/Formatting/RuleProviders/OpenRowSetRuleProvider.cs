@@ -53,9 +53,9 @@ namespace Format.Engine.Formatting.RuleProviders
 
         public void ProvideFor(BulkOpenRowset fragment)
         {
-            // DataFile comes first in the list but is still re-sorted by token index with the
+            // The data files come first in the list but are still re-sorted by token index with the
             // options, so the written order decides the layout.
-            var parameters = new List<TSqlFragment> { fragment.DataFile };
+            var parameters = new List<TSqlFragment>(fragment.DataFiles);
             parameters.AddRange(fragment.Options);
 
             var orderedParameters =

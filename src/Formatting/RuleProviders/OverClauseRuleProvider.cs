@@ -34,13 +34,13 @@ namespace Format.Engine.Formatting.RuleProviders
 
         public void ProvideFor(OverClause fragment)
         {
-            // Collapse is set on the clause as a whole, while the OVER token gets zero whitespace
-            // and stays on one line with what follows.
+            // Collapse is set on the clause as a whole, while the OVER token gets zero
+            // whitespace.
             _alignments.GetOrCreateAlignmentSet(fragment).SetCollapseForSubquery(_options);
             var overToken = fragment.GetNonWhitespaceTokens().FirstTokenOfType(TSqlTokenType.Over);
             var alignmentSet = _alignments.GetOrCreateAlignmentSet(overToken);
 
-            alignmentSet.SetWhitespace(0, singleLine: true);
+            alignmentSet.SetWhitespace(0);
             _alignments.GetOrCreateAlignmentSet(fragment).AddBreakRule(_options.FirstListItemBreakType);
 
             // GetClauses yields in a fixed order, so the clauses are sorted by offset to follow
@@ -68,9 +68,9 @@ namespace Format.Engine.Formatting.RuleProviders
                 if (fragment.Partitions.Any())
                 {
                     var partitionToken = fragment.Partitions.GetNonWhitespaceTokensBeforeFragment().FirstIdentifierToken("PARTITION");
-                    // The partition expressions align under PARTITION with a break before the
-                    // first one, so the whole list sits on its own lines.
-                    _listRuleProvider.AlignTo(fragment.Partitions, partitionToken, breakBeforeFirst: true);
+                    // The partition expressions align under PARTITION; the break before the first
+                    // one follows the first-list-item option.
+                    _listRuleProvider.AlignTo(fragment.Partitions, partitionToken);
                 }
             }
         }

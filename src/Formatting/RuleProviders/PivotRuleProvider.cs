@@ -76,7 +76,7 @@ namespace Format.Engine.Formatting.RuleProviders
             // The opening parenthesis is looked for only after the keyword, so a parenthesis
             // earlier in the table reference is not matched.
             var openingParen = tableReferenceFragment
-                .GetNonWhitespaceTokensAfterToken(pivotToken, includeSearchToken: false)
+                .GetNonWhitespaceTokensAfterToken(pivotToken)
                 .FirstTokenOfType(TSqlTokenType.LeftParenthesis);
             // Searching in reverse takes the last closing parenthesis, which ends the pivot body
             // even when nested parentheses appear inside it.

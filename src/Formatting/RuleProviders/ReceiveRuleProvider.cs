@@ -33,8 +33,8 @@ namespace Format.Engine.Formatting.RuleProviders
 
         public void ProvideFor(ReceiveStatement fragment)
         {       
-            var alignmentSet = _alignments.GetOrCreateAlignmentSet(fragment)
-                .SetCollapseForDdl(_options);
+            var alignmentSet = _alignments.GetOrCreateAlignmentSet(fragment);
+            alignmentSet.SetCollapseForDdl(_options);
 
             var breakRule = alignmentSet.AddBreakRuleForClauses();
 

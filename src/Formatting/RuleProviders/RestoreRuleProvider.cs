@@ -38,8 +38,8 @@ namespace Format.Engine.Formatting.RuleProviders
             // list.
             var restoreOrRestoreHeaderToken = fragment.GetNonWhitespaceTokens()
                 .FirstTokenOfType(TSqlTokenType.Restore);
-            var alignmentSet = _alignments.GetOrCreateAlignmentSet(fragment)
-                .SetCollapseForDdl(_options);
+            var alignmentSet = _alignments.GetOrCreateAlignmentSet(fragment);
+            alignmentSet.SetCollapseForDdl(_options);
 
             var breakRule = alignmentSet.AddBreakRuleForClauses();
 

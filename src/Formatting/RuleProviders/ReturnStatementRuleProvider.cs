@@ -24,7 +24,7 @@ namespace Format.Engine.Formatting.RuleProviders
                 // relative to the RETURN keyword.
                 var alignmentSet = _alignments.GetOrCreateAlignmentSet(fragment.Expression);
                 alignmentSet.SetRelativeAlignment(returnToken, AlignmentType.LeftAligned);
-                alignmentSet.SetWhitespace(0, forceOnNewLine: true);
+                alignmentSet.SetWhitespace(1);
             }
         }
     }

@@ -61,7 +61,7 @@ namespace Format.Engine.Formatting.RuleProviders
             if (_options.VerticallyAlignClauseItems && _options.VerticallyAlignListItems)
                 list = alignedTokens;
             else
-                list = _alignments.GetOrCreateAlignmentSet(fragment).AddVerticallyLinkedTokens("Items", expand: true);
+                list = _alignments.GetOrCreateAlignmentSet(fragment).AddVerticallyLinkedTokens("Items", tabStop: true);
 
             list.AddAlignmentPoint(fragment.Into.GetNonWhitespaceTokens().FirstNonComment());
             _listRuleProvider.AlignTo(fragment.Into.ToList(), fromToken, true);
@@ -91,7 +91,7 @@ namespace Format.Engine.Formatting.RuleProviders
                 _alignments.GetOrCreateAlignmentSet(fragment).AddBreakRule(_options.FirstListItemBreakType, "Items", query.SelectElements.Count);
             else
                 _alignments.GetOrCreateAlignmentSet(fragment).AddBreakRule(_options.FirstListItemBreakType, "Items", 0);
-            return _alignments.GetOrCreateAlignmentSet(fragment).AddVerticallyLinkedTokens("Items", expand: true);
+            return _alignments.GetOrCreateAlignmentSet(fragment).AddVerticallyLinkedTokens("Items", tabStop: true);
         }
 
         public void ProvideFor(ScalarSubquery fragment)

@@ -85,9 +85,8 @@ namespace Format.Engine.Formatting.RuleProviders
             var toToken = fragment.TargetServiceName
                 .GetNonWhitespaceTokensBeforeFragment()
                 .FirstTokenOfType(TSqlTokenType.To);
-            clauseBreaks
-                .BreakOn(fromToken)
-                .BreakOn(toToken);
+            clauseBreaks.BreakOn(fromToken);
+            clauseBreaks.BreakOn(toToken);
 
             // The instance spec is optional; when it is present it is aligned as a list together
             // with the target service name, under BEGIN.

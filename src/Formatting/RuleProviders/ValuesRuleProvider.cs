@@ -114,7 +114,7 @@ namespace Format.Engine.Formatting.RuleProviders
             {
                 _listOfInsertValuesListsRuleProvider.AlignTo(fragment.RowValues, firstToken, true);
 
-                // Passing the row count as the threshold makes the break rule depend on the number
+                // Passing the row count as the item count makes the break rule depend on the number
                 // of rows rather than apply unconditionally; the break is placed before the first
                 // row.
                 if (FirstRowValueListIsOnNewLine())
@@ -122,7 +122,7 @@ namespace Format.Engine.Formatting.RuleProviders
                     _alignments.GetOrCreateAlignmentSet(fragment)
                         .AddBreakRule(
                             ParenthesisLayoutConverter.OpeningParenthesisBreakType(_options.InsertValuesListParenthesisLayout),
-                            whenNumberOfItemsExceeds: fragment.RowValues.Count)
+                            itemCount: fragment.RowValues.Count)
                         .BreakOn(fragment.RowValues.First());
                 }
             }

@@ -145,9 +145,10 @@ namespace Format.Engine.Formatting.RuleProviders.Common
                     spaceWithinOpening = true;
             }
 
-            // We don't want additional space after operator
+            // We don't want additional space after a unary operator (the only operators that can
+            // follow an opening bracket)
             var nextToken = donorFragment.GetNonWhitespaceTokensAfterToken(openingParenthesis).FirstNonComment()
-                .IfOfType(TSqlTokenType.Operator);
+                .IfOfType(TSqlTokenType.Plus, TSqlTokenType.Minus, TSqlTokenType.Tilde);
 
             // An operator right after the opening bracket always drops the inner space, even for
             // empty or collapsed contents.
@@ -204,12 +205,13 @@ namespace Format.Engine.Formatting.RuleProviders.Common
                 spaceWithinClosing = false;
             }
 
-            // If the token is 'Tab' do not add the additional space before the parenthesis
+            // If the token is whitespace (a tab is lexed as whitespace) do not add the additional
+            // space before the parenthesis
             var prevToken = donorFragment.GetNonWhitespaceTokensBeforeToken(closingParenthesis).FirstNonComment()
-                .IfOfType(TSqlTokenType.Tab);
+                .IfOfType(TSqlTokenType.WhiteSpace);
 
-            // A preceding tab token already gives the gap, so no inner space is added before the
-            // bracket.
+            // A preceding whitespace token would already give the gap, so no inner space would be
+            // added before the bracket; the lookup above skips whitespace, so this never applies.
             if (prevToken != null)
             {
                 spaceWithinClosing = false;

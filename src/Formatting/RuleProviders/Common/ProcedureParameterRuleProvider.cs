@@ -61,7 +61,7 @@ namespace Format.Engine.Formatting.RuleProviders.Common
 
                 // A parameter without an output keyword adds no point and does not shift the
                 // column for the others.
-                var outputToken = procedureParameter.GetNonWhitespaceTokens().FirstTokenOfType(TSqlTokenType.Output);
+                var outputToken = procedureParameter.GetNonWhitespaceTokens().FirstIdentifierToken("OUTPUT");
                 if (outputToken != null)
                 {
                     dataTypeAlignmentRule.AddAlignmentPoint(outputToken);

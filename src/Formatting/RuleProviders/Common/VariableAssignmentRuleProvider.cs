@@ -32,7 +32,7 @@ namespace Format.Engine.Formatting.RuleProviders.Common
             var breakType = _options.BreakAssignmentIfLong ? BreakType.ChopAlwaysIfLong : BreakType.ChopAlways;
             var breakRule = _alignments.GetOrCreateAlignmentSet(fragment).AddBreakRule(breakType, "Clause", 0);
 
-            var tokenToBreakOn = fragment.GetNonWhitespaceTokens().FirstTokenOfType(TSqlTokenType.Equals);
+            var tokenToBreakOn = fragment.GetNonWhitespaceTokens().FirstTokenOfType(TSqlTokenType.EqualsSign);
             // A fragment with no equals token gets the break rule but no break point or alignment.
             if (tokenToBreakOn != null)
             {
