@@ -28,7 +28,7 @@ namespace Format.Engine.Formatting.RuleProviders
         {
             _alignments = alignments;
             _options = options;
-            _noBreakingParenthesisRuleProvider = new ParenthesisRuleProvider(_alignments, _options, isNested: true);
+            _noBreakingParenthesisRuleProvider = new ParenthesisRuleProvider(_alignments, _options, suppressLineBreaks: true);
         }
 
         public void ProvideFor(BooleanBinaryExpression fragment)
@@ -210,7 +210,7 @@ namespace Format.Engine.Formatting.RuleProviders
 
         private void AlignNestedExpression(BooleanParenthesisExpression fragment, TSqlParserToken clauseToken)
         {
-            var parenthesisProvider = new ParenthesisRuleProvider(_alignments, _options, isNested: false);
+            var parenthesisProvider = new ParenthesisRuleProvider(_alignments, _options);
             var parenthesisedExpressionProvider = new ParenthesisedExpressionRuleProvider(_alignments, _options, parenthesisProvider);
             parenthesisedExpressionProvider.AlignTo(fragment.Expression, clauseToken);
         }

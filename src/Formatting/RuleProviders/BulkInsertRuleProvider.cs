@@ -37,9 +37,9 @@ namespace Format.Engine.Formatting.RuleProviders
             var parenthesisRuleProvider = new ParenthesisRuleProvider(
                 _alignments,
                 _options,
-                breakType: BreakType.Never,
-                clauseAlignment: ClauseAlignment.ToStatement,
-                closingParenthesisSeparate: true
+                openingParenthesisBreakType: BreakType.Never,
+                openingParenthesisAlignment: ClauseAlignment.ToStatement,
+                placeClosingParenthesisOnNewLine: true
             );
             _orderParenthesisedListRuleProvider = new ParenthesisedListRuleProvider(_alignments, _options,
                 parenthesisRuleProvider: parenthesisRuleProvider);

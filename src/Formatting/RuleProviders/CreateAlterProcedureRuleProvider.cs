@@ -30,7 +30,7 @@ namespace Format.Engine.Formatting.RuleProviders
             _alignments = alignments;
             _options = options;
             _listRuleProvider = new ListRuleProvider(_alignments, _options,
-                firstBreakType: options.FirstCreateProcedureParamBreakType);
+                firstItemBreakType: options.FirstCreateProcedureParamBreakType);
             _parenthesisedListRuleProvider = ParenthesisedListRuleProvider.ForCreateProcedure(alignments, options);
             _procedureParameterRuleProvider = new ProcedureParameterRuleProvider(_alignments, _options);
             _statementAlignmentRuleProvider = new StatementAlignmentRuleProvider(_alignments, _options);

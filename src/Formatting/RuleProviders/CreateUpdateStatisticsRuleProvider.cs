@@ -39,9 +39,9 @@ namespace Format.Engine.Formatting.RuleProviders
             // A separate list provider whose break-after-comma rule is Never, so a RESAMPLE
             // partition list stays on one line even if both sides contain breaks.
             _partitionsListRuleProvider = new ListRuleProvider(
-                parentAlignments: _alignments,
+                alignments: _alignments,
                 options: _options,
-                breakAfterCommaIfBothCollectionsContainBreak: BreakType.Never);
+                suppressNewLines: true);
 
             _parenthesisedListRuleProvider = new ParenthesisedListRuleProvider(_alignments, _options);
         }

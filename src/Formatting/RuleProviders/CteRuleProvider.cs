@@ -30,8 +30,8 @@ namespace Format.Engine.Formatting.RuleProviders
             var cteColumnsContentsParenthesis = new ParenthesisRuleProvider(
                 _alignments,
                 _options,
-                openParenthesisBreakType: _options.CteColumnsOpeningParenthesisBreakType,
-                openParenthesisClauseAlignment: _options.CteColumnsOpeningParenthesisAlignment);
+                openingParenthesisBreakType: _options.CteColumnsOpeningParenthesisBreakType,
+                openingParenthesisAlignment: _options.CteColumnsOpeningParenthesisAlignment);
 
             // Columns use a non-breaking list, so only the parenthesis settings decide their line
             // breaks.

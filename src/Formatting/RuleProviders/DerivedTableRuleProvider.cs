@@ -29,8 +29,8 @@ namespace Format.Engine.Formatting.RuleProviders
             _options = options;
 
             // This provider handles only the column list; the VALUES rows get their own
-            // ParenthesisRuleProvider built without the complex-identifier flag.
-            _parenthesisRuleProvider = new ParenthesisRuleProvider(_alignments, options, innerBreakTypeForComplexIdentifier: true);
+            // ParenthesisRuleProvider built without suppressed line breaks.
+            _parenthesisRuleProvider = new ParenthesisRuleProvider(_alignments, options, suppressLineBreaks: true);
 
             _listValuesColumnsRuleProvider = new ListRuleProvider(_alignments, options, BreakType.SimpleWrap, BreakType.SimpleWrap);
 

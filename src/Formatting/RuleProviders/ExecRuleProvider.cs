@@ -38,18 +38,15 @@ namespace Format.Engine.Formatting.RuleProviders
             _alignments = alignments;
             _options = options;
             _parenthesisRuleProvider = new ParenthesisRuleProvider(_alignments, _options);
-            // Dynamic string lists in parentheses get their contents broken, unlike the general
-            // parenthesis provider built just above.
             _executableStringListParenthesisRuleProvider = new ParenthesisRuleProvider(_alignments,
-                                                                                       _options,
-                                                                                       breakContents: true);
+                                                                                       _options);
             _listRuleProvider = new ListRuleProvider(_alignments, _options);
 
-            // Result set definitions use a provider that adjusts alignment depending on the list,
-            // and pass no list provider of their own.
+            // Result set definitions use a provider that skips the opening parenthesis alignment,
+            // so it follows the list, and pass no list provider of their own.
             var resultSetDefinitionParenthesisProvider = new ParenthesisRuleProvider(_alignments,
                                                                                      _options,
-                                                                                     adjustListDependentAlignment: true);
+                                                                                     suppressOpeningParenthesisAlignment: true);
 
             _parenthesisedListRuleProvider =
                 new ParenthesisedListRuleProvider(_alignments, _options, listRuleProvider: null,

@@ -16,11 +16,11 @@ namespace Format.Engine.Formatting.RuleProviders
 
         public OpenQueryRuleProvider(AlignmentSets alignments, LayoutOptions options)
         {
-            // Long lists are chopped by default, and simple wrappers use the function argument
-            // break option.
+            // The first item is chopped if long, and later items use the function argument break
+            // option.
             var listRuleProvider = new ListRuleProvider(alignments, options,
-                                                               defaultBreakType: BreakType.ChopIfLong,
-                                                               defaultBreakTypeForSimpleWrappers: options.FunctionArgumentsBreakType);
+                                                               firstItemBreakType: BreakType.ChopIfLong,
+                                                               subsequentItemsBreakType: options.FunctionArgumentsBreakType);
             _parenthesisedListRuleProvider = new ParenthesisedListRuleProvider(alignments, options, listRuleProvider, null);
         }
 

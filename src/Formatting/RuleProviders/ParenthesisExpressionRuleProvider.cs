@@ -16,7 +16,7 @@ namespace Format.Engine.Formatting.RuleProviders
         public ParenthesisExpressionRuleProvider(AlignmentSets alignments, LayoutOptions options)
         {
             _parenthesisRuleProvider =
-                new ParenthesisRuleProvider(alignments, options, singleLine: true);
+                new ParenthesisRuleProvider(alignments, options, suppressLineBreaks: true);
         }
 
         public void ProvideFor(ParenthesisExpression fragment)

@@ -36,7 +36,7 @@ namespace Format.Engine.Formatting.RuleProviders
                 options.InValuesSubsequentListItemsBreakType);
             var inValuesParenthesisRuleProvider = new ParenthesisRuleProvider(_alignments, options,
                 openingParenthesisBreakType: options.InValuesOpeningParenthesisBreakType,
-                openingParenthesisAlignmentType: options.InValuesOpeningParenthesisAlignment);
+                openingParenthesisAlignment: options.InValuesOpeningParenthesisAlignment);
             _parenthesisedListRuleProvider =
                 new ParenthesisedListRuleProvider(_alignments, options, inValuesListRuleProvider,
                     inValuesParenthesisRuleProvider);

@@ -26,7 +26,7 @@ namespace Format.Engine.Formatting.RuleProviders
             _options = options;
 
             _parenthesisRuleProvider = new ParenthesisRuleProvider(_alignments, _options,
-                includeIndentWithContentsInsideParentheses: true);
+                closingParenthesisAlignment: ClosingParenthesisAlignment.Tabbed);
             _clauseAlignmentRuleProvider = ClauseAlignmentRuleProvider.ForDdlStatement(_alignments, _options);
             _listRuleProvider = new ListRuleProvider(_alignments, _options);
 }

@@ -91,7 +91,7 @@ namespace Format.Engine.Formatting.RuleProviders
                     var parenthesisRuleProvider = new ParenthesisRuleProvider(
                         _alignments,
                         _options,
-                        hasBreaksInside: true);
+                        placeClosingParenthesisOnNewLine: true);
 
                     parenthesisRuleProvider.AlignTo(fragment.TableHints, withToken);
                 }
@@ -109,7 +109,7 @@ namespace Format.Engine.Formatting.RuleProviders
             // Whatever non-comment token precedes the DML specification serves as the anchor for
             // the parenthesised expression.
             var declare = fragment.GetNonWhitespaceTokensBeforeFragment().FirstNonComment();
-            var parenProvider = new ParenthesisRuleProvider(_alignments, _options, hasBreaksInside: false);
+            var parenProvider = new ParenthesisRuleProvider(_alignments, _options, placeClosingParenthesisOnNewLine: false);
             var rp = new ParenthesisedExpressionRuleProvider(_alignments, _options, parenProvider);
             rp.AlignTo(fragment.DataModificationSpecification, declare);
         }

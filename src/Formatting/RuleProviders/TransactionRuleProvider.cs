@@ -24,7 +24,7 @@ namespace Format.Engine.Formatting.RuleProviders
             _alignments = alignments;
             _options = options;
             _clauseAlignmentRuleProvider = ClauseAlignmentRuleProvider.ForDdlStatement(_alignments, _options);
-            _parenthesisRuleProvider = new ParenthesisRuleProvider(_alignments, _options, hasBreaksInside: false);
+            _parenthesisRuleProvider = new ParenthesisRuleProvider(_alignments, _options, placeClosingParenthesisOnNewLine: false);
         }
 
         public void ProvideFor(CommitTransactionStatement fragment)

@@ -32,8 +32,7 @@ namespace Format.Engine.Formatting.RuleProviders
             var listRuleProviderForInValues = new ListRuleProvider(_alignments, _options, _options.InValuesFirstItemBreakType, _options.InValuesSubsequentListItemsBreakType);
             var listRuleProviderForRowValue = new ParenthesisRuleProvider(
                 _alignments,
-                _options,
-                isInline: false, isInlineWithSpaces: true);
+                _options);
             _inValuesParenthesisedListRuleProvider = new ParenthesisedListRuleProvider(
                 _alignments,
                 _options,
@@ -58,9 +57,7 @@ namespace Format.Engine.Formatting.RuleProviders
                 new ParenthesisRuleProvider(
                     _alignments,
                     _options,
-                    isInline: false,
-                    isInlineWithSpaces: true,
-                    openParenParenthesisLayout: _options.InsertValuesListParenthesisLayout));
+                    parenthesisLayout: _options.InsertValuesListParenthesisLayout));
         }
 
         /// <summary>

@@ -21,9 +21,8 @@ namespace Format.Engine.Formatting.RuleProviders
                 options,
                 options.SpacesAroundFunctionCalls,
                 options.SpacesAroundFunctionCallArguments,
-                breakOnClosingParenthesis: BreakType.Never,
-                isInline: true,
-                isInlineWithSpaces: false);
+                placeClosingParenthesisOnNewLine: false,
+                suppressLineBreaks: true);
             _parenthesisedListRuleProvider = new ParenthesisedListRuleProvider(
                 alignments,
                 options,

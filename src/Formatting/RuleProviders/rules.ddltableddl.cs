@@ -177,10 +177,10 @@ namespace Format.Engine.Formatting.RuleProviders
 
         public void ProvideFor(AlterTableSetStatement fragment)
         {
-            // A separate provider is built here so option parentheses never break inner clauses,
+            // A separate provider is built here so the options' opening parenthesis never breaks,
             // unlike the shared _parenthesisRuleProvider.
             var tableOptionsParenthesisRules = new ParenthesisRuleProvider(_alignments, _options,
-                innerClauseBreakType: BreakType.Never);
+                openingParenthesisBreakType: BreakType.Never);
             
             // Equals operations
             foreach (var tableOption in fragment.Options)
