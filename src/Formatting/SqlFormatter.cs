@@ -39,7 +39,7 @@ namespace Format.Engine.Formatting
 
             // Long simple wraps are expanded before the alignment provider is built, since the
             // provider is given the finished alignment sets.
-            alignmentSets.ExpandSimpleWrapIntoChopIfLong(parsedScript.ScriptTokenStream);
+            SimpleWrapExpander.ExpandSimpleWrapIntoChopIfLong(alignmentSets, parsedScript.ScriptTokenStream);
             var alignmentProvider = new AlignmentProvider(_options, alignmentSets, parsedScript.ScriptTokenStream);
             var tokenPrinter = new TokenPrinter(scriptWriter, parsedScript.ScriptTokenStream, _options, alignmentProvider, new WhitespaceProvider(_options));
 

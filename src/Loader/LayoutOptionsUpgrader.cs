@@ -75,14 +75,15 @@ namespace Format.Engine.Loader
                     layoutOptions.InValuesOpeningParenthesisBreakType = BreakType.ChopAlways;
                 }
             }
-            // ToContents is split in two, chosen by the indent flag that step 2 may have set.
+            // ToContents becomes Tabbed or ToOpeningBracket, chosen by the indent flag that step 2
+            // may have set.
             if (layoutOptions.OptionsVersion < 5)
             {
                 if (layoutOptions.ClosingParenthesisAlignment == ClosingParenthesisAlignment.ToContents)
                 {
                     layoutOptions.ClosingParenthesisAlignment = layoutOptions.IndentParenthesisedExpression ?
-                        ClosingParenthesisAlignment.ToContentsIncreaseIndent :
-                        ClosingParenthesisAlignment.ToContentsSameIndent;
+                        ClosingParenthesisAlignment.Tabbed :
+                        ClosingParenthesisAlignment.ToOpeningBracket;
                 }
             }
             if (layoutOptions.OptionsVersion < 6)

@@ -8,6 +8,7 @@ namespace Format.Engine.Formatting.Alignment
         LeftAligned,
         RightAligned,
         LeftAlignedToEnd,
-        RightAlignedToStart
+        RightAlignedToStart,
+        LeftAlignedAfterSpace
     }
 }

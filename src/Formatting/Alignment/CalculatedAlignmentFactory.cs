@@ -494,6 +494,10 @@ namespace Format.Engine.Formatting.Alignment
 						alignment.Column = (calculatedAlignment.ActualColumn + relativeAligner.AlignmentAnchor.Length) +
 											offset;
 						break;
+					case AlignmentType.LeftAlignedAfterSpace:
+						alignment.Column = (calculatedAlignment.ActualColumn + relativeAligner.AlignmentAnchor.Length + 1) +
+											offset;
+						break;
 					default:
 						throw new ArgumentOutOfRangeException("Alignment");
 				}

@@ -37,11 +37,10 @@ namespace Format.Engine.Formatting.RuleProviders
             _alignments = alignments;
             _options = options;
             _fragmentRuleProvider = new FragmentRuleProvider(_alignments, _options);
-            // When BreakOnConstraints is off, every constraint breaker leaves the user's existing
-            // line breaks as they are.
+            // When BreakOnConstraints is off, the constraint breakers never break.
             _constraintsBreakType = _options.BreakOnConstraints
-                                        ? BreakType.BreakAll | BreakType.RespectCommentsOnBreak
-                                        : BreakType.LeaveAll;
+                                        ? BreakType.ChopAlways
+                                        : BreakType.Never;
             _parenthesisedColumnListRuleProvider =
                 ParenthesisedListRuleProvider.ForConstraintColumns(_alignments, _options);
             _parenthesisedOptionListRuleProvider =

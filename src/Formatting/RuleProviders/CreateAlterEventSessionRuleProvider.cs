@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Format.Engine.Formatting.Alignment;
 using Format.Engine.Formatting.Alignment.Trie;
 using Format.Engine.Formatting.Helpers;
 using Format.Engine.Formatting.Options;

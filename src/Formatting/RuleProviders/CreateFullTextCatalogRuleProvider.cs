@@ -1,6 +1,7 @@
 using Microsoft.SqlServer.TransactSql.ScriptDom;
 using Format.Engine.Formatting.Alignment.Trie;
 using Format.Engine.Formatting.Helpers;
+using Format.Engine.Formatting.RuleCollection;
 
 namespace Format.Engine.Formatting.RuleProviders
 {

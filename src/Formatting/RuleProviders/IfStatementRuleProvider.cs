@@ -1,3 +1,4 @@
+using Format.Engine.Formatting.Alignment;
 using Format.Engine.Formatting.Alignment.Trie;
 using Format.Engine.Formatting.Helpers;
 using Format.Engine.Formatting.Options;

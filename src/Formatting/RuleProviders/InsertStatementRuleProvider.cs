@@ -29,7 +29,7 @@ namespace Format.Engine.Formatting.RuleProviders
             // Whether the target table breaks onto a new line after INSERT comes only from
             // PreferBreakBeforeInsertTable.
             _insertTableListRuleProvider =
-                new ListRuleProvider(alignments, options, _options.PreferBreakBeforeInsertTable ? BreakType.Always : BreakType.Never);
+                new ListRuleProvider(alignments, options, _options.PreferBreakBeforeInsertTable ? BreakType.ChopAlways : BreakType.Never);
         }
 
         public void ProvideFor(InsertSpecification fragment)

@@ -60,14 +60,13 @@ namespace Format.Engine.Formatting.RuleCollection.Rules
         }
 
         /// <summary>
-        /// Both ChopIfBrokenElseChopIfLong and ChopIfLongOrMultipleLines count as chop-if-long.
+        /// Both ChopIfLong and ChopIfLongOrMultipleLines count as chop-if-long.
         /// </summary>
         public bool IsChopIfLongBreakType()
         {
             switch (BreakType)
             {
                 case BreakType.ChopIfLong:
-                case BreakType.ChopIfBrokenElseChopIfLong:
                 case BreakType.ChopIfLongOrMultipleLines:
                     return true;
                 default:
@@ -76,15 +75,14 @@ namespace Format.Engine.Formatting.RuleCollection.Rules
         }
 
         /// <summary>
-        /// Only ChopIfLong and ChopIfBrokenElseChopIfLong; ChopIfLongOrMultipleLines is
-        /// deliberately excluded here unlike in IsChopIfLongBreakType.
+        /// Only ChopIfLong; ChopIfLongOrMultipleLines is deliberately excluded here unlike in
+        /// IsChopIfLongBreakType.
         /// </summary>
         public bool IsChopIfContainsNewLinesBreakType()
         {
             switch (BreakType)
             {
                 case BreakType.ChopIfLong:
-                case BreakType.ChopIfBrokenElseChopIfLong:
                     return true;
                 default:
                     return false;
@@ -112,8 +110,7 @@ namespace Format.Engine.Formatting.RuleCollection.Rules
         {
             switch (BreakType)
             {
-                case BreakType.ChopOnMultipleLines:
-                case BreakType.ChopIfBrokenElseChopOnMultipleLines:
+                case BreakType.ChopIfMultipleLines:
                     return true;
                 default:
                     return false;

@@ -29,7 +29,7 @@ namespace Format.Engine.Formatting.RuleProviders.Common
 
             // With BreakAssignmentIfLong the break only happens when the line is too long;
             // otherwise the assignment is always chopped.
-            var breakType = _options.BreakAssignmentIfLong ? BreakType.ChopAlwaysIfLong : BreakType.ChopAlways;
+            var breakType = _options.BreakAssignmentIfLong ? BreakType.ChopIfLong : BreakType.ChopAlways;
             var breakRule = _alignments.GetOrCreateAlignmentSet(fragment).AddBreakRule(breakType, "Clause", 0);
 
             var tokenToBreakOn = fragment.GetNonWhitespaceTokens().FirstTokenOfType(TSqlTokenType.Equals);
