@@ -1,5 +1,5 @@
 // Stand-in for the maker's usage-reporting service: nothing leaves the machine. Reported events
-// are kept, and Flush appends each as one line (host, event name and the values it carries) to
+// are kept, and Flush appends each as one line (event name and the values it carries) to
 // usage-events.log beside the styles folder.
 using System;
 using System.Collections;
@@ -38,9 +38,12 @@ namespace RedGate.SQLPrompt.UsageReporting.UsageData.FeatureUsage
 
     public static class FeatureUsageEventTypeFactory
     {
-        internal static HostEnvironment? Host { get; private set; }
-
-        public static void SetHostEnvironment(HostEnvironment host) => Host = host;
+        /// <summary>
+        /// Every event is kept for the one host there is here, so the host is not recorded.
+        /// </summary>
+        public static void SetHostEnvironment(HostEnvironment host)
+        {
+        }
 
         public static FeatureUsageEventType EnvironmentInfo(IFeatureReportingPayload payload) =>
             new FeatureUsageEventType("EnvironmentInfo", payload.ToDictionary());
@@ -105,7 +108,7 @@ namespace RedGate.SQLPrompt.UsageReporting.UsageData.Reporting
             var folder = Path.GetDirectoryName(StorageFolders.GetFormattingV2StylesPath());
             Directory.CreateDirectory(folder);
             File.AppendAllLines(Path.Combine(folder, "usage-events.log"),
-                Pending.Select(e => FeatureUsageEventTypeFactory.Host + " " + e.Name + " " + Describe(e.Values)));
+                Pending.Select(e => e.Name + " " + Describe(e.Values)));
             Pending.Clear();
         }
 
