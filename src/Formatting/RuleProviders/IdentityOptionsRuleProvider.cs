@@ -26,6 +26,13 @@ namespace Format.Engine.Formatting.RuleProviders
 
                 _alignments.GetOrCreateAlignmentSet(identityToken).SetWhitespace(0, false, true, false);
             }
+
+            // Like a data type's parameters, the seed and increment keep a space after ")".
+            var rightParenthesis = fragment.GetNonWhitespaceTokens().FirstTokenOfType(TSqlTokenType.RightParenthesis);
+            if (rightParenthesis != null)
+            {
+                _alignments.GetOrCreateAlignmentSet(rightParenthesis).SetWhitespace(0, false, true, false);
+            }
         }
     }
 }

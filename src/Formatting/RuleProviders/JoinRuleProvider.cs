@@ -17,7 +17,11 @@ namespace Format.Engine.Formatting.RuleProviders
 	/// </summary>
 	internal class JoinRuleProvider : IRuleProvider<QualifiedJoin>, IRuleProvider<UnqualifiedJoin>
 	{
-		private static readonly TSqlTokenType[] s_JoinTokenTypes;
+		private static readonly TSqlTokenType[] s_JoinTokenTypes =
+		{
+			TSqlTokenType.Inner, TSqlTokenType.Left, TSqlTokenType.Right, TSqlTokenType.Full, TSqlTokenType.Outer,
+			TSqlTokenType.Cross, TSqlTokenType.Join
+		};
 
 		private readonly AliasRuleProvider _aliasRuleProvider;
 

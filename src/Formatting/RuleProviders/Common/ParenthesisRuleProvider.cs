@@ -17,8 +17,11 @@ namespace Format.Engine.Formatting.RuleProviders.Common
     /// </summary>
     internal class ParenthesisRuleProvider
     {
-        private static readonly TSqlTokenType[] s_InterestingPreceedingTokenTypes;
-        private static readonly TSqlTokenType[] s_IntestingTrailingTokenTypes;
+        private static readonly TSqlTokenType[] s_InterestingPreceedingTokenTypes = { TSqlTokenType.Comma };
+        private static readonly TSqlTokenType[] s_IntestingTrailingTokenTypes =
+        {
+            TSqlTokenType.Comma, TSqlTokenType.RightParenthesis, TSqlTokenType.Semicolon
+        };
 
         private readonly AlignmentSets _alignments;
         private readonly ClauseAlignment _openingParenthesisAlignment;
