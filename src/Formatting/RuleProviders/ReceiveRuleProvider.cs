@@ -26,15 +26,15 @@ namespace Format.Engine.Formatting.RuleProviders
             _options = options;
 
             _parenthesisRuleProvider = new ParenthesisRuleProvider(_alignments, _options,
-                includeIndentWithContentsInsideParentheses: true);
+                closingParenthesisAlignment: ClosingParenthesisAlignment.Tabbed);
             _clauseAlignmentRuleProvider = ClauseAlignmentRuleProvider.ForDdlStatement(_alignments, _options);
             _listRuleProvider = new ListRuleProvider(_alignments, _options);
 }
 
         public void ProvideFor(ReceiveStatement fragment)
         {       
-            var alignmentSet = _alignments.GetOrCreateAlignmentSet(fragment)
-                .SetCollapseForDdl(_options);
+            var alignmentSet = _alignments.GetOrCreateAlignmentSet(fragment);
+            alignmentSet.SetCollapseForDdl(_options);
 
             var breakRule = alignmentSet.AddBreakRuleForClauses();
 

@@ -32,8 +32,7 @@ namespace Format.Engine.Formatting.RuleProviders
             var listRuleProviderForInValues = new ListRuleProvider(_alignments, _options, _options.InValuesFirstItemBreakType, _options.InValuesSubsequentListItemsBreakType);
             var listRuleProviderForRowValue = new ParenthesisRuleProvider(
                 _alignments,
-                _options,
-                isInline: false, isInlineWithSpaces: true);
+                _options);
             _inValuesParenthesisedListRuleProvider = new ParenthesisedListRuleProvider(
                 _alignments,
                 _options,
@@ -58,9 +57,7 @@ namespace Format.Engine.Formatting.RuleProviders
                 new ParenthesisRuleProvider(
                     _alignments,
                     _options,
-                    isInline: false,
-                    isInlineWithSpaces: true,
-                    openParenParenthesisLayout: _options.InsertValuesListParenthesisLayout));
+                    parenthesisLayout: _options.InsertValuesListParenthesisLayout));
         }
 
         /// <summary>
@@ -114,7 +111,7 @@ namespace Format.Engine.Formatting.RuleProviders
             {
                 _listOfInsertValuesListsRuleProvider.AlignTo(fragment.RowValues, firstToken, true);
 
-                // Passing the row count as the threshold makes the break rule depend on the number
+                // Passing the row count as the item count makes the break rule depend on the number
                 // of rows rather than apply unconditionally; the break is placed before the first
                 // row.
                 if (FirstRowValueListIsOnNewLine())
@@ -122,7 +119,7 @@ namespace Format.Engine.Formatting.RuleProviders
                     _alignments.GetOrCreateAlignmentSet(fragment)
                         .AddBreakRule(
                             ParenthesisLayoutConverter.OpeningParenthesisBreakType(_options.InsertValuesListParenthesisLayout),
-                            whenNumberOfItemsExceeds: fragment.RowValues.Count)
+                            itemCount: fragment.RowValues.Count)
                         .BreakOn(fragment.RowValues.First());
                 }
             }

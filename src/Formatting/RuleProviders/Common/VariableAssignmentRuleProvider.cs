@@ -29,10 +29,10 @@ namespace Format.Engine.Formatting.RuleProviders.Common
 
             // With BreakAssignmentIfLong the break only happens when the line is too long;
             // otherwise the assignment is always chopped.
-            var breakType = _options.BreakAssignmentIfLong ? BreakType.ChopAlwaysIfLong : BreakType.ChopAlways;
+            var breakType = _options.BreakAssignmentIfLong ? BreakType.ChopIfLong : BreakType.ChopAlways;
             var breakRule = _alignments.GetOrCreateAlignmentSet(fragment).AddBreakRule(breakType, "Clause", 0);
 
-            var tokenToBreakOn = fragment.GetNonWhitespaceTokens().FirstTokenOfType(TSqlTokenType.Equals);
+            var tokenToBreakOn = fragment.GetNonWhitespaceTokens().FirstTokenOfType(TSqlTokenType.EqualsSign);
             // A fragment with no equals token gets the break rule but no break point or alignment.
             if (tokenToBreakOn != null)
             {
