@@ -75,14 +75,19 @@ namespace Format.Engine.Formatting.RuleProviders
         }
 
         /// <summary>
-        /// Lays out the parameters of one VALUES entry inside that entry's own parentheses.
+        /// Lays out the parameters of one VALUES entry inside its parentheses, aligned to the token
+        /// the statement aligns the values to: CREATE, or the ADD or DROP of ALTER.
         /// </summary>
         public void ProvideFor(ColumnEncryptionKeyValue fragment)
         {
-            // The entry covers only what is inside its parentheses, so the opening parenthesis is
-            // the token just before it.
-            TSqlParserToken openingParen = fragment.GetNonWhitespaceTokensBeforeFragment().FirstNonComment().IfOfType(TSqlTokenType.LeftParenthesis);
-            _parenthesisedListRuleProvider.AlignListTo(fragment.Parameters, openingParen);
+            // Throws unless a CREATE or ALTER COLUMN ENCRYPTION KEY statement encloses the entry.
+            var statement = (ColumnEncryptionKeyStatement)_alignments.FragmentStack.FirstOfTypeOrThrow(typeof(ColumnEncryptionKeyStatement));
+            TSqlParserToken valuesToken =
+                statement
+                    .ColumnEncryptionKeyValues
+                    .GetNonWhitespaceTokensBeforeFragment()
+                    .FirstTokenOfType(TSqlTokenType.Create, TSqlTokenType.Add, TSqlTokenType.Drop);
+            _parenthesisedListRuleProvider.AlignListTo(fragment.Parameters, valuesToken);
         }
 
         /// <summary>
