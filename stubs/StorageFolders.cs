@@ -8,7 +8,8 @@ namespace RedGate.SqlPrompt.Metadata
     {
         public static string GetFormattingV2StylesPath()
         {
-            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData,
+                    Environment.SpecialFolderOption.DoNotVerify),
                 "Format.Engine", "Styles");
         }
     }

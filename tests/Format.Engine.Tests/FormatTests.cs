@@ -13,7 +13,7 @@ namespace Format.Engine.Tests
         public void FormatsAScriptByTheDefaultStyleAndByAUserStyle()
         {
             const string script = "select a,b from t\nGO\nselect c from u";
-            Assert.Equal((0, Lines("select a, b", "from t", "GO", "", "select c", "from u"), ""), ProgramRunner.Format(script));
+            Assert.Equal((0, Lines("select a,", "b", "from t", "GO", "", "select c", "from u"), ""), ProgramRunner.Format(script));
 
             var style = new LayoutOptions { Name = "Commas first", OptionsVersion = LayoutOptions.CurrentOptionsVersion, PlaceCommasBeforeListItems = true };
             new StylesManager(ProgramRunner.StylesFolder).SaveStyle(style);
@@ -40,7 +40,7 @@ namespace Format.Engine.Tests
         {
             const string script = "-- SQL Prompt formatting off\nselect   a,b   from    t\n-- SQL Prompt formatting on\nselect   a,b   from    t";
 
-            Assert.Equal(Lines("-- SQL Prompt formatting off", "select   a,b   from    t", "-- SQL Prompt formatting on", "select a, b", "from t"),
+            Assert.Equal(Lines("-- SQL Prompt formatting off", "select   a,b   from    t", "-- SQL Prompt formatting on", "select a,", "b", "from t"),
                 ProgramRunner.Format(script).Out);
         }
 
