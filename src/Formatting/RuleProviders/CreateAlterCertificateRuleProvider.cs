@@ -140,7 +140,7 @@ namespace Format.Engine.Formatting.RuleProviders
 
         /// <summary>
         /// Breaks before ENCRYPTION BY PASSWORD and before the subject option list, aligning each
-        /// option's equals sign and the list to its parenthesis.
+        /// option's equals sign and the list to its WITH.
         /// </summary>
         private void ProvideForNewCertificate(CreateCertificateStatement fragment)
         {
@@ -159,9 +159,9 @@ namespace Format.Engine.Formatting.RuleProviders
                     _alignments.AddRuleForEquals(option, _options);
                 }
 
-                TSqlParserToken parenStartingToken = fragment.CertificateOptions.GetNonWhitespaceTokensBeforeFragment().FirstTokenOfType(TSqlTokenType.LeftParenthesis);
-                @break.BreakOn(parenStartingToken);
-                _listRuleProvider.AlignTo(fragment.CertificateOptions, parenStartingToken, true);
+                TSqlParserToken withToken = fragment.CertificateOptions.GetNonWhitespaceTokensBeforeFragment().FirstTokenOfType(TSqlTokenType.With);
+                @break.BreakOn(withToken);
+                _listRuleProvider.AlignTo(fragment.CertificateOptions, withToken, true);
             }
         }
 

@@ -70,16 +70,16 @@ namespace Format.Engine.Formatting.RuleProviders
 
             BreakRule @break = _alignments.GetOrCreateAlignmentSet(fragment).AddBreakRuleForClauses();
 
-            // The parenthesis is located before the first option in text order, which relies on
-            // the sorted list from the options builder.
-            TSqlParserToken parenStartingToken = options.GetNonWhitespaceTokensBeforeFragment().FirstTokenOfType(TSqlTokenType.LeftParenthesis);
-            @break.BreakOn(parenStartingToken);
+            // WITH is located before the first option in text order, which relies on the sorted
+            // list from the options builder.
+            TSqlParserToken withToken = options.GetNonWhitespaceTokensBeforeFragment().FirstTokenOfType(TSqlTokenType.With);
+            @break.BreakOn(withToken);
 
             foreach (TSqlFragment option in options)
             {
                 _alignments.AddRuleForEquals(option, _options);
             }
-            _listRuleProvider.AlignTo(options, parenStartingToken, true);
+            _listRuleProvider.AlignTo(options, withToken, true);
         }
 
         /// <summary>
