@@ -173,16 +173,15 @@ namespace Format.Engine.Formatting.RuleProviders
         }
 
         /// <summary>
-        /// Items align to the first comma token of the whole statement, so the list lines up where
-        /// the first separator appears; callers only pass lists with two or more items, which
-        /// guarantees at least one comma.
+        /// Items align to the statement's DROP keyword, which comes before the first item; callers
+        /// only pass lists with two or more items.
         /// </summary>
         private void AlignMultipleDrops<TFragment>(TSqlFragment fragment, IEnumerable<TFragment> objects)
             where TFragment : TSqlFragment
         {
-            var commaToken = fragment.GetNonWhitespaceTokens()
-                                     .FirstTokenOfType(TSqlTokenType.Comma);
-            _listRuleProvider.AlignTo(objects, commaToken);
+            var dropToken = fragment.GetNonWhitespaceTokens()
+                                    .FirstTokenOfType(TSqlTokenType.Drop);
+            _listRuleProvider.AlignTo(objects, dropToken);
         }
     }
 }
