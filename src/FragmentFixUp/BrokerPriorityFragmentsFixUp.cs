@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Format.Engine.Formatting.Helpers;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
@@ -11,9 +12,23 @@ namespace Format.Engine.FragmentFixUp
         IFragmentFixUp<BrokerPriorityStatement>,
         IFragmentFixUp<BrokerPriorityParameter>
     {
+        private static readonly Dictionary<BrokerPriorityParameterType, string> ParameterKeywords = new Dictionary<BrokerPriorityParameterType, string>
+        {
+            { BrokerPriorityParameterType.ContractName, "CONTRACT_NAME" },
+            { BrokerPriorityParameterType.LocalServiceName, "LOCAL_SERVICE_NAME" },
+            { BrokerPriorityParameterType.RemoteServiceName, "REMOTE_SERVICE_NAME" },
+            { BrokerPriorityParameterType.PriorityLevel, "PRIORITY_LEVEL" }
+        };
 
         public void FixUp(BrokerPriorityStatement fragment)
         {
+            // The parser gives a parameter set to ANY or DEFAULT no token range, so its range is
+            // taken from its keyword to the value.
+            foreach (BrokerPriorityParameter parameter in fragment.BrokerPriorityParameters.Where(parameter => !parameter.HasTokenInformation()))
+            {
+                parameter.PopulateTokenInformationForOption(fragment, ParameterKeywords[parameter.ParameterType]);
+            }
+
             // With parameters present the statement end is left as parsed; only the parameterless
             // form is extended.
             if (fragment.BrokerPriorityParameters.Any())
