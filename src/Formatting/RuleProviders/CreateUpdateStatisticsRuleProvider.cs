@@ -110,8 +110,9 @@ namespace Format.Engine.Formatting.RuleProviders
             if (fragment.SubElements.Any())
             {
                 // Parentheses are aligned only when the sub-elements are enclosed in them; an
-                // unparenthesised single name is left as is.
-                if (fragment.SubElements.SurroundingParentheses() != null)
+                // unparenthesised single name is left as is. The token right before the names is
+                // checked, since SurroundingParentheses would find parentheses of other statements.
+                if (fragment.SubElements.GetNonWhitespaceTokensBeforeFragment().FirstNonComment().IsOfType(TSqlTokenType.LeftParenthesis))
                 {
                     _parenthesisRuleProvider.AlignTo(fragment.SubElements, updateToken);
                 }
