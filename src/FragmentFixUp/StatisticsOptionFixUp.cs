@@ -4,8 +4,8 @@ using Microsoft.SqlServer.TransactSql.ScriptDom;
 namespace Format.Engine.FragmentFixUp
 {
     /// <summary>
-    /// Sample and Resample options begin at the SAMPLE keyword that the parser leaves outside the
-    /// fragment.
+    /// Sample options begin at the SAMPLE keyword that the parser leaves outside the fragment;
+    /// the parser already starts a Resample option at its RESAMPLE keyword.
     /// </summary>
     class StatisticsOptionFixUp : IFragmentFixUp<StatisticsOption>
     {
@@ -14,8 +14,7 @@ namespace Format.Engine.FragmentFixUp
             FragmentHelpers.FixUpOptionFragmentStart(fragment);
 
             if (fragment.OptionKind == StatisticsOptionKind.SamplePercent ||
-                fragment.OptionKind == StatisticsOptionKind.SampleRows ||
-                fragment.OptionKind == StatisticsOptionKind.Resample)
+                fragment.OptionKind == StatisticsOptionKind.SampleRows)
             {
                 // Only the first non-comment token before the fragment is accepted, and only when
                 // it is SAMPLE.
