@@ -93,9 +93,9 @@ namespace Format.Engine.Formatting.RuleProviders
 
         public static TSqlParserToken GetAtomicBeginToken(BeginEndBlockStatement fragment)
         {
-            // For atomic blocks, BEGIN is looked up among the tokens before the fragment, not
-            // inside it as in GetBeginToken.
-            return fragment.GetNonWhitespaceTokensBeforeFragment().FirstTokenOfType(TSqlTokenType.Begin);
+            // The parser starts an atomic block at its BEGIN, so BEGIN is looked up inside it as
+            // in GetBeginToken.
+            return fragment.GetNonWhitespaceTokens().FirstTokenOfType(TSqlTokenType.Begin);
         }
     }
 }
