@@ -111,8 +111,9 @@ namespace Format.Engine.Formatting.RuleProviders
 
         public void ProvideFor(CreateAggregateStatement fragment)
         {
+            // An aggregate has no FUNCTION keyword: CREATE AGGREGATE names it as an identifier.
             var firstToken = fragment.GetNonWhitespaceTokens()
-                             .FirstTokenOfType(TSqlTokenType.Function);
+                             .FirstIdentifierToken("AGGREGATE");
             // For an aggregate, AS is taken from the tokens just before the assembly name in the
             // EXTERNAL NAME clause.
             var asToken = fragment.AssemblyName.GetNonWhitespaceTokensBeforeFragment().FirstTokenOfType(TSqlTokenType.As);
