@@ -12,7 +12,7 @@ namespace Format.Engine.FragmentFixUp
         IFragmentFixUp<BrokerPriorityStatement>,
         IFragmentFixUp<BrokerPriorityParameter>
     {
-        private static readonly Dictionary<BrokerPriorityParameterType, string> ParameterKeywords = new Dictionary<BrokerPriorityParameterType, string>
+        private static readonly Dictionary<BrokerPriorityParameterType, string> s_ParameterKeywords = new Dictionary<BrokerPriorityParameterType, string>
         {
             { BrokerPriorityParameterType.ContractName, "CONTRACT_NAME" },
             { BrokerPriorityParameterType.LocalServiceName, "LOCAL_SERVICE_NAME" },
@@ -26,7 +26,7 @@ namespace Format.Engine.FragmentFixUp
             // taken from its keyword to the value.
             foreach (BrokerPriorityParameter parameter in fragment.BrokerPriorityParameters.Where(parameter => !parameter.HasTokenInformation()))
             {
-                parameter.PopulateTokenInformationForOption(fragment, ParameterKeywords[parameter.ParameterType]);
+                parameter.PopulateTokenInformationForOption(fragment, s_ParameterKeywords[parameter.ParameterType]);
             }
 
             // With parameters present the statement end is left as parsed; only the parameterless
