@@ -38,8 +38,7 @@ namespace Format.Engine.Formatting.RuleProviders
             _alignments = alignments;
             _options = options;
             _parenthesisRuleProvider = new ParenthesisRuleProvider(_alignments, _options);
-            _executableStringListParenthesisRuleProvider = new ParenthesisRuleProvider(_alignments,
-                                                                                       _options);
+            _executableStringListParenthesisRuleProvider = _parenthesisRuleProvider;
             _listRuleProvider = new ListRuleProvider(_alignments, _options);
 
             // Result set definitions use a provider that skips the opening parenthesis alignment,
