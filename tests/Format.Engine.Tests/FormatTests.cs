@@ -2,13 +2,12 @@ using System;
 using Format.Engine.Formatting.Options;
 using Format.Engine.Loader;
 using Xunit;
+using static Format.Engine.Tests.ProgramRunner;
 
 namespace Format.Engine.Tests
 {
     public class FormatTests
     {
-        private static string Lines(params string[] lines) => string.Join("\n", lines);
-
         [Fact]
         public void FormatsAScriptByTheDefaultStyleAndByAUserStyle()
         {

@@ -5,6 +5,7 @@ using Format.Engine.Formatting.Options;
 using Format.Engine.Loader;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
 using Xunit;
+using static Format.Engine.Tests.ProgramRunner;
 
 namespace Format.Engine.Tests
 {
@@ -29,8 +30,6 @@ namespace Format.Engine.Tests
             Assert.Equal(Tokens(script), Tokens(result.Out));
             return result.Out;
         }
-
-        private static string Lines(params string[] lines) => string.Join("\n", lines);
 
         [Fact]
         public void QuerySpecificationsAreLaidOutWhereverTheyStand()

@@ -61,6 +61,8 @@ namespace Format.Engine.Tests
             return (code, output.ToString(), error.ToString());
         }
 
+        public static string Lines(params string[] lines) => string.Join("\n", lines);
+
         public static (int Code, string Out, string Error) Format(string script, string styleName = "Default") =>
             Run(new Options { AuthToken = Token, StyleName = styleName }, script);
     }
