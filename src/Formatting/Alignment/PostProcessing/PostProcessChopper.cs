@@ -62,9 +62,9 @@ namespace Format.Engine.Formatting.Alignment.PostProcessing
                             if (breakAlignment.SpaceAfter != _options.SpacesAroundCommas.After)
                             {
                                 breakAlignment.SpaceAfter = _options.SpacesAroundCommas.After;
-                                // The comma loses or gains its trailing space, so the later tokens
-                                // move one column less.
-                                --columnOffset;
+                                // The comma gains or loses its trailing space, so the later tokens
+                                // move one column more or less.
+                                columnOffset += _options.SpacesAroundCommas.After ? 1 : -1;
                             }
                         }
                         else if (_options.SpacesAroundCommas.Before)
