@@ -32,10 +32,10 @@ namespace Format.Engine.Formatting.Helpers
             {
                 var batchSeparator = fragment.GetNonWhitespaceTokensBeforeFragment().FirstTokenOfType(TSqlTokenType.Go);
                 CollapseGapBetweenBatchSeparatorAndComment(fragment, batchSeparator);
-                var nextTokenAfterBatchSeparator = fragment.GetNonWhitespaceTokensAfterToken(batchSeparator).FirstOrDefault();
+                var lastTokenBeforeFragment = fragment.GetNonWhitespaceTokensBeforeFragment().FirstOrDefault();
                 var firstTokenInFragment = fragment.GetNonWhitespaceTokens().FirstOrDefault();
                 // Clamp(0, 2) keeps at most one empty line between the comment and the statement.
-                var linesBetween = firstTokenInFragment.LineDifference(nextTokenAfterBatchSeparator).Clamp(0, 2);
+                var linesBetween = firstTokenInFragment.LineDifference(lastTokenBeforeFragment).Clamp(0, 2);
                 _alignments.GetOrCreateAlignmentSet(firstTokenInFragment).SetWhitespace(linesBetween);
                 return;
             }
