@@ -81,7 +81,7 @@ namespace Format.Engine.Formatting.Helpers
             if (token.HasNewLines())
             {
                 // The width is measured from the last newline when the token spans lines.
-                return token.Text.Length - token.Text.LastIndexOf('\n') + 1;
+                return token.Text.Length - token.Text.LastIndexOf('\n') - 1;
             }
             return token.Text.Length;
         }
