@@ -65,21 +65,22 @@ namespace Format.Engine.Formatting.RuleProviders
         }
 
         /// <summary>
-        /// Wraps the password and account in fragments that start at the OLD_PASSWORD and
-        /// OLD_ACCOUNT keywords so they can be aligned like ordinary options.
+        /// Wraps the password and account in fragments that start at the OLD_ or NEW_ PASSWORD and
+        /// ACCOUNT keywords so they can be aligned like ordinary options.
         /// </summary>
         private static System.Collections.Generic.List<TSqlFragment> GetOptions(
             AlterServiceMasterKeyStatement fragment)
         {
             var options = new System.Collections.Generic.List<TSqlFragment>();
+            var prefix = fragment.Kind == AlterServiceMasterKeyOption.WithNewAccount ? "NEW_" : "OLD_";
             if (fragment.Password != null)
             {
-                options.Add(fragment.Password.AsFakeFragmentWithStart("OLD_PASSWORD"));
+                options.Add(fragment.Password.AsFakeFragmentWithStart(prefix + "PASSWORD"));
             }
 
             if (fragment.Account != null)
             {
-                options.Add(fragment.Account.AsFakeFragmentWithStart("OLD_ACCOUNT"));
+                options.Add(fragment.Account.AsFakeFragmentWithStart(prefix + "ACCOUNT"));
             }
 
             // Sorting by start offset keeps the options in source order whichever of the two is
