@@ -50,8 +50,14 @@ namespace Format.Engine.Formatting.RuleProviders
             // nothing to align.
             if (fragment.OnFileGroupOrPartitionScheme != null)
             {
-                var tokens = fragment.GetNonWhitespaceTokens();
-                var onToken = tokens.FirstTokenOfType(TSqlTokenType.On);
+                var tokenStream = fragment.ScriptTokenStream;
+                var onIndex = fragment.OnFileGroupOrPartitionScheme.FirstTokenIndex;
+                while (tokenStream[onIndex].TokenType != TSqlTokenType.On)
+                {
+                    onIndex--;
+                }
+
+                var onToken = tokenStream[onIndex];
                 var onFileSetAlignmentSet = _alignments.GetOrCreateAlignmentSet(onToken);
                 onFileSetAlignmentSet.SetWhitespace(0, true);
 
