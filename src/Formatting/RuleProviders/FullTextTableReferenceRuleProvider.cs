@@ -23,11 +23,12 @@ namespace Format.Engine.Formatting.RuleProviders
             // FREETEXTTABLE keyword, so arguments line up after it.
             var nonCommentToken = fragment.GetNonWhitespaceTokens().FirstNonComment();
 
-            // Argument order follows the source order: table, search condition, then columns,
+            // Argument order follows the source order: table, columns, then search condition,
             // LANGUAGE and TOP N, so breaks fall between the right tokens.
-            var parameters = new List<TSqlFragment> { fragment.TableName, fragment.SearchCondition };
+            var parameters = new List<TSqlFragment> { fragment.TableName };
 
             parameters.AddRange(fragment.Columns);
+            parameters.Add(fragment.SearchCondition);
 
             if (fragment.Language != null)
             {
