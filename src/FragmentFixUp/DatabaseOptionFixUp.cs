@@ -21,6 +21,7 @@ namespace Format.Engine.FragmentFixUp
                 case DatabaseOptionKind.AutoClose:
                 case DatabaseOptionKind.AutoCreateStatistics:
                 case DatabaseOptionKind.AutoShrink:
+                case DatabaseOptionKind.AutoUpdateStatistics:
                 case DatabaseOptionKind.AutoUpdateStatisticsAsync:
                 case DatabaseOptionKind.AnsiNullDefault:
                 case DatabaseOptionKind.AnsiNulls:
