@@ -22,7 +22,7 @@ namespace Format.Engine.FragmentFixUp
 
                     if (tokenInfo != null)
                     {
-                        tokenInfo = FragmentHelpers.FindTokenInfoInOutOfScopeFragment(fragment, TSqlTokenType.RightParenthesis, tokenInfo.Index);
+                        tokenInfo = FragmentHelpers.FindTokenInfoInOutOfScopeFragment(fragment, TSqlTokenType.RightParenthesis, tokenInfo.Index + 1);
                         if (tokenInfo != null)
                         {
                             FragmentHelpers.ShiftFragmentEndToToken(fragment, tokenInfo.Token);
