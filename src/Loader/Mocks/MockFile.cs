@@ -26,6 +26,7 @@ namespace Format.Engine.Loader.Mocks
 
             protected override void Dispose(bool disposing)
             {
+                if (!CanRead) return;
                 this.Position = 0;
                 // ToArray ignores Position, so this captures the whole buffer as UTF-8.
                 var contents = UTF8Encoding.UTF8.GetString(ToArray());
