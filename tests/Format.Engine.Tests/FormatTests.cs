@@ -53,6 +53,13 @@ namespace Format.Engine.Tests
         }
 
         [Fact]
+        public void StatementsAfterGoOrAPartitionListKeepTheirOwnLines()
+        {
+            Assert.Equal(Lines("select 1", "GO", "", "-- a", "-- b", "select 2"), ProgramRunner.Format("select 1\nGO\n-- a\n-- b\nselect 2").Out);
+            Assert.Equal(Lines("truncate table dbo.T with (partitions (1))", "", "select 2"), ProgramRunner.Format("truncate table dbo.T with (partitions (1))\nselect 2").Out);
+        }
+
+        [Fact]
         public void EachJoinStartsItsOwnLine()
         {
             Assert.Equal(Lines("select *", "from a", "inner join b on a.id = b.id", "left join c on c.id = b.id"),

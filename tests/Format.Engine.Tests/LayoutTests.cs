@@ -68,6 +68,20 @@ namespace Format.Engine.Tests
                 Format("create function dbo.f(@c int) returns table as return (select Id from dbo.Orders where CustomerId = @c)"));
             Assert.EndsWith(Lines("return select Id", "       from dbo.Orders"), Format("create function dbo.g() returns table as return select Id from dbo.Orders"));
         }
+        [Fact]
+        public void OptionsAndColumnClausesBreakAtTheirOwnKeywords()
+        {
+            var style = new LayoutOptions { Name = "Aligned lists", OptionsVersion = LayoutOptions.CurrentOptionsVersion, VerticallyAlignListItems = true };
+            new StylesManager(ProgramRunner.StylesFolder).SaveStyle(style);
+
+            Assert.Equal(Lines("ALTER DATABASE d", "SET AUTO_UPDATE_STATISTICS ON,", "    AUTO_SHRINK OFF,", "    AUTO_CLOSE OFF;"),
+                Format("ALTER DATABASE d SET AUTO_UPDATE_STATISTICS ON, AUTO_SHRINK OFF, AUTO_CLOSE OFF;", "Aligned lists"));
+            Assert.Equal(Lines("ALTER SERVICE MASTER KEY", "WITH NEW_ACCOUNT = 'domain\\user',", "NEW_PASSWORD = 'Pass123!'"),
+                Format("ALTER SERVICE MASTER KEY WITH NEW_ACCOUNT = 'domain\\user', NEW_PASSWORD = 'Pass123!'"));
+            Assert.Equal(Lines("create table dbo.Orders (identifierColumnWithLongName bigint not null identity(1, 1)", "                             not for replication)"),
+                Format("create table dbo.Orders (identifierColumnWithLongName bigint not null identity(1,1) not for replication)"));
+        }
+
         private static readonly string[] s_Families =
         {
             "SELECT TOP (10) a.Id, b.Name AS BName, COUNT(*) AS Cnt, CASE WHEN a.X = 1 THEN 'one' ELSE 'many' END AS Kind, CAST(a.Y AS varchar(10)) AS Y, ROW_NUMBER() OVER (PARTITION BY b.Name ORDER BY a.Id DESC) AS rn FROM dbo.A AS a INNER JOIN dbo.B b ON a.Id = b.AId WHERE a.X > 5 GROUP BY a.Id, b.Name, a.X, a.Y HAVING COUNT(*) > 1 ORDER BY a.Id;",
