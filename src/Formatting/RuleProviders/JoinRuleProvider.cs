@@ -44,78 +44,78 @@ namespace Format.Engine.Formatting.RuleProviders
 			FormatJoinTableReference(fragment);
 			// With ChopAlways these are the tokens right after the first table and right before
 			// the second; IfOfType yields null when they are not join keywords.
-			TSqlParserToken tSqlParserToken = fragment.FirstTableReference.GetNonWhitespaceTokensAfterFragment().FirstNonComment().IfOfType(s_JoinTokenTypes);
-			TSqlParserToken tSqlParserToken2 = fragment.SecondTableReference.GetNonWhitespaceTokensBeforeFragment().FirstNonComment().IfOfType(s_JoinTokenTypes);
-			bool flag = _options.JoinBreakType == BreakType.ChopAlways;
+			TSqlParserToken firstJoinToken = fragment.FirstTableReference.GetNonWhitespaceTokensAfterFragment().FirstNonComment().IfOfType(s_JoinTokenTypes);
+			TSqlParserToken joinToken = fragment.SecondTableReference.GetNonWhitespaceTokensBeforeFragment().FirstNonComment().IfOfType(s_JoinTokenTypes);
+			bool isChopAlways = _options.JoinBreakType == BreakType.ChopAlways;
 			// Without ChopAlways the join is not split per table, so both tokens are searched
 			// within the whole fragment instead: the first join keyword and the first JOIN.
-			if (!flag)
+			if (!isChopAlways)
 			{
-				tSqlParserToken = fragment.GetNonWhitespaceTokens().FirstTokenOfType(s_JoinTokenTypes);
-				tSqlParserToken2 = fragment.GetNonWhitespaceTokens().FirstTokenOfType(new TSqlTokenType[1] { TSqlTokenType.Join });
+				firstJoinToken = fragment.GetNonWhitespaceTokens().FirstTokenOfType(s_JoinTokenTypes);
+				joinToken = fragment.GetNonWhitespaceTokens().FirstTokenOfType(TSqlTokenType.Join);
 			}
 			// In a nested join the first table is itself a join, so the keyword after it starts a
 			// later join; whitespace 2 is set on that keyword's set.
-			if (flag && _options.InsertEmptyLineBetweenJoins && fragment.FirstTableReference is QualifiedJoin)
+			if (isChopAlways && _options.InsertEmptyLineBetweenJoins && fragment.FirstTableReference is QualifiedJoin)
 			{
-				TSqlParserToken tSqlParserToken3 = fragment.FirstTableReference.GetNonWhitespaceTokensAfterFragment().FirstNonComment().IfOfType(s_JoinTokenTypes);
-				_alignments.GetOrCreateAlignmentSet(tSqlParserToken3).SetWhitespace(2);
+				TSqlParserToken nextJoinToken = fragment.FirstTableReference.GetNonWhitespaceTokensAfterFragment().FirstNonComment().IfOfType(s_JoinTokenTypes);
+				_alignments.GetOrCreateAlignmentSet(nextJoinToken).SetWhitespace(2);
 			}
 			// Anchor for later indents: the join keyword when each join starts its own line,
 			// otherwise the first token of the first table.
-			TSqlParserToken src = (flag ? tSqlParserToken : fragment.FirstTableReference.GetNonWhitespaceTokens().FirstNonComment());
+			TSqlParserToken indentAnchorToken = isChopAlways ? firstJoinToken : fragment.FirstTableReference.GetNonWhitespaceTokens().FirstNonComment();
 			if (_options.PlaceJoinTableOnNewLine)
 			{
 				_alignments.GetOrCreateAlignmentSet(fragment.SecondTableReference).AddBreakRule(BreakType.ChopAlways).BreakOn(fragment.SecondTableReference);
-				AlignmentSet orCreateAlignmentSet = _alignments.GetOrCreateAlignmentSet(fragment.SecondTableReference);
-				orCreateAlignmentSet.SetRelativeAlignment(src, AlignmentType.LeftAligned);
+				AlignmentSet secondTableAlignmentSet = _alignments.GetOrCreateAlignmentSet(fragment.SecondTableReference);
+				secondTableAlignmentSet.SetRelativeAlignment(indentAnchorToken, AlignmentType.LeftAligned);
 				if (_options.IndentJoinTable)
 				{
-					orCreateAlignmentSet.IndentByTab(_options);
+					secondTableAlignmentSet.IndentByTab(_options);
 				}
 			}
 			// Null when the token before the search condition is not ON, for example if a comment
 			// sits there.
-			TSqlParserToken tSqlParserToken4 = fragment.SearchCondition.GetNonWhitespaceTokensBeforeFragment().FirstNonComment().IfOfType(TSqlTokenType.On);
+			TSqlParserToken onToken = fragment.SearchCondition.GetNonWhitespaceTokensBeforeFragment().FirstNonComment().IfOfType(TSqlTokenType.On);
 			BooleanExpression searchCondition = fragment.SearchCondition;
 			if (_options.PlaceJoinOnKeywordOnANewLine)
 			{
-				_alignments.GetOrCreateAlignmentSet(fragment).AddBreakRule(BreakType.ChopAlways).BreakOn(tSqlParserToken4);
-				AlignmentSet orCreateAlignmentSet2 = _alignments.GetOrCreateAlignmentSet(tSqlParserToken4);
+				_alignments.GetOrCreateAlignmentSet(fragment).AddBreakRule(BreakType.ChopAlways).BreakOn(onToken);
+				AlignmentSet onAlignmentSet = _alignments.GetOrCreateAlignmentSet(onToken);
 				switch (_options.JoinOnAlignment)
 				{
 				case JoinOnAlignment.ToJoin:
-					orCreateAlignmentSet2.SetRelativeAlignment(tSqlParserToken, AlignmentType.LeftAligned);
+					onAlignmentSet.SetRelativeAlignment(firstJoinToken, AlignmentType.LeftAligned);
 					break;
 				case JoinOnAlignment.RightAlignedToJoin:
-					orCreateAlignmentSet2.SetRelativeAlignment(tSqlParserToken2, AlignmentType.RightAligned);
+					onAlignmentSet.SetRelativeAlignment(joinToken, AlignmentType.RightAligned);
 					break;
 				case JoinOnAlignment.RightAlignedToInner:
-					orCreateAlignmentSet2.SetRelativeAlignment(tSqlParserToken, AlignmentType.RightAligned);
+					onAlignmentSet.SetRelativeAlignment(firstJoinToken, AlignmentType.RightAligned);
 					break;
 				case JoinOnAlignment.ToJoinTable:
 					// The second table only starts a line of its own when it is placed on a new
 					// line or joins are chopped; otherwise the first table is the visible column.
-					if (_options.PlaceJoinTableOnNewLine || flag)
+					if (_options.PlaceJoinTableOnNewLine || isChopAlways)
 					{
-						orCreateAlignmentSet2.SetRelativeAlignment(fragment.SecondTableReference, AlignmentType.LeftAligned);
+						onAlignmentSet.SetRelativeAlignment(fragment.SecondTableReference, AlignmentType.LeftAligned);
 					}
 					else
 					{
-						orCreateAlignmentSet2.SetRelativeAlignment(fragment.FirstTableReference, AlignmentType.LeftAligned);
+						onAlignmentSet.SetRelativeAlignment(fragment.FirstTableReference, AlignmentType.LeftAligned);
 					}
 					break;
 				case JoinOnAlignment.TabbedFromJoin:
 				{
 					if (_options.PlaceJoinTableOnNewLine)
 					{
-						orCreateAlignmentSet2.SetRelativeAlignment(fragment.SecondTableReference, AlignmentType.LeftAligned);
-						orCreateAlignmentSet2.IndentByTab(_options);
+						onAlignmentSet.SetRelativeAlignment(fragment.SecondTableReference, AlignmentType.LeftAligned);
+						onAlignmentSet.IndentByTab(_options);
 					}
 					else
 					{
-						orCreateAlignmentSet2.SetRelativeAlignment(src, AlignmentType.LeftAligned);
-						orCreateAlignmentSet2.IndentByTab(_options);
+						onAlignmentSet.SetRelativeAlignment(indentAnchorToken, AlignmentType.LeftAligned);
+						onAlignmentSet.IndentByTab(_options);
 					}
 					break;
 				}
@@ -124,36 +124,36 @@ namespace Format.Engine.Formatting.RuleProviders
 			// Added after the ON rules so the condition's break follows its own option regardless
 			// of where ON went.
 			_alignments.GetOrCreateAlignmentSet(fragment).AddBreakRule(_options.JoinConditionBreakType).BreakOn(searchCondition);
-			AlignmentSet orCreateAlignmentSet3 = _alignments.GetOrCreateAlignmentSet(searchCondition);
+			AlignmentSet searchConditionAlignmentSet = _alignments.GetOrCreateAlignmentSet(searchCondition);
 			switch (_options.JoinOnConditionAlignment)
 			{
 			case JoinOnConditionAlignment.Tabbed:
-				orCreateAlignmentSet3.SetRelativeAlignment(src, AlignmentType.LeftAligned);
-				orCreateAlignmentSet3.WithNoOffset();
-				orCreateAlignmentSet3.IndentByTab(_options);
+				searchConditionAlignmentSet.SetRelativeAlignment(indentAnchorToken, AlignmentType.LeftAligned);
+				searchConditionAlignmentSet.WithNoOffset();
+				searchConditionAlignmentSet.IndentByTab(_options);
 				break;
 			case JoinOnConditionAlignment.ToInner:
-				orCreateAlignmentSet3.SetRelativeAlignment(tSqlParserToken, AlignmentType.LeftAligned);
-				orCreateAlignmentSet3.WithNoOffset();
+				searchConditionAlignmentSet.SetRelativeAlignment(firstJoinToken, AlignmentType.LeftAligned);
+				searchConditionAlignmentSet.WithNoOffset();
 				break;
 			case JoinOnConditionAlignment.ToJoinTable:
 				// Unchopped joins have no line starting at the second table, so the first table is
 				// the anchor.
-				if (!flag)
+				if (!isChopAlways)
 				{
-					orCreateAlignmentSet3.SetRelativeAlignment(fragment.FirstTableReference, AlignmentType.LeftAligned);
+					searchConditionAlignmentSet.SetRelativeAlignment(fragment.FirstTableReference, AlignmentType.LeftAligned);
 				}
 				else if (IsDerivedTable(fragment))
 				{
-					orCreateAlignmentSet3.SetRelativeAlignment(tSqlParserToken4, AlignmentType.LeftAligned);
+					searchConditionAlignmentSet.SetRelativeAlignment(onToken, AlignmentType.LeftAligned);
 				}
 				else
 				{
-					orCreateAlignmentSet3.SetRelativeAlignment(fragment.SecondTableReference, AlignmentType.LeftAligned);
+					searchConditionAlignmentSet.SetRelativeAlignment(fragment.SecondTableReference, AlignmentType.LeftAligned);
 				}
 				break;
 			case JoinOnConditionAlignment.ToOnKeyword:
-				orCreateAlignmentSet3.SetRelativeAlignment(tSqlParserToken4, AlignmentType.LeftAligned);
+				searchConditionAlignmentSet.SetRelativeAlignment(onToken, AlignmentType.LeftAligned);
 				break;
 			}
 		}
@@ -179,14 +179,14 @@ namespace Format.Engine.Formatting.RuleProviders
 		private void FormatJoinTableReference(JoinTableReference join)
 		{
 			TSqlParserToken startOfJoinBeforeTableReference = GetStartOfJoinBeforeTableReference(join);
-			TSqlParserToken tSqlParserToken = join.FirstTableReference.GetNonWhitespaceTokensAfterFragment().FirstNonComment().IfOfType(s_JoinTokenTypes);
-			if (tSqlParserToken == null)
+			TSqlParserToken joinStartToken = join.FirstTableReference.GetNonWhitespaceTokensAfterFragment().FirstNonComment().IfOfType(s_JoinTokenTypes);
+			if (joinStartToken == null)
 			{
 				return;
 			}
 			if (_options.JoinBreakType == BreakType.ChopAlways)
 			{
-				_alignments.GetOrCreateAlignmentSet(join).AddBreakRule(BreakType.ChopAlways).BreakOn(tSqlParserToken);
+				_alignments.GetOrCreateAlignmentSet(join).AddBreakRule(BreakType.ChopAlways).BreakOn(joinStartToken);
 				_aliasRuleProvider.FormatAliases(join);
 			}
 			if (_options.VerticallyAlignClauseItems && _options.VerticallyAlignListItems)
@@ -203,18 +203,18 @@ namespace Format.Engine.Formatting.RuleProviders
 				}
 				_alignments.GetOrCreateAlignmentSet(join.SecondTableReference).SetRelativeAlignment(join.FirstTableReference, AlignmentType.LeftAligned);
 			}
-			TSqlParserToken tSqlParserToken2 = FindFromOrUsingTokenFromParent(_alignments.FragmentStack);
+			TSqlParserToken fromOrUsingToken = FindFromOrUsingTokenFromParent(_alignments.FragmentStack);
 			// A join keyword before this join wins; otherwise FROM or USING from the enclosing
 			// clause is used. With neither, clause alignment is skipped.
-			TSqlParserToken tSqlParserToken3 = startOfJoinBeforeTableReference ?? tSqlParserToken2;
-			if (tSqlParserToken3 == null)
+			TSqlParserToken clauseStartToken = startOfJoinBeforeTableReference ?? fromOrUsingToken;
+			if (clauseStartToken == null)
 			{
 				return;
 			}
-			TSqlParserToken tSqlParserToken4 = join.FirstTableReference.GetNonWhitespaceTokens().FirstOrDefault();
+			TSqlParserToken firstTableToken = join.FirstTableReference.GetNonWhitespaceTokens().FirstOrDefault();
 			// Falls back to the start token when the first table has no tokens, so AlignTo always
 			// gets a non-null third argument.
-			_joinClauseRuleProvider.AlignTo(tSqlParserToken, tSqlParserToken3, tSqlParserToken4 ?? tSqlParserToken3);
+			_joinClauseRuleProvider.AlignTo(joinStartToken, clauseStartToken, firstTableToken ?? clauseStartToken);
 		}
 
 		private TSqlFragment? GetJoinTableParentSpecification()
@@ -234,7 +234,7 @@ namespace Format.Engine.Formatting.RuleProviders
 			FromClause fromClause = fragmentStack.FirstParentOfType<FromClause>();
 			if (fromClause != null)
 			{
-				return fromClause.GetNonWhitespaceTokens().FirstTokenOfType(new TSqlTokenType[1] { TSqlTokenType.From });
+				return fromClause.GetNonWhitespaceTokens().FirstTokenOfType(TSqlTokenType.From);
 			}
 			MergeSpecification mergeSpecification = fragmentStack.FirstParentOfType<MergeSpecification>();
 			if (mergeSpecification != null)
@@ -252,22 +252,22 @@ namespace Format.Engine.Formatting.RuleProviders
 		/// </summary>
 		internal static TSqlParserToken? GetStartOfJoinBeforeTableReference(TSqlFragment join)
 		{
-			TSqlParserToken tSqlParserToken = join.GetNonWhitespaceTokensBeforeFragment().FirstNonComment().IfOfType(TSqlTokenType.Join);
-			if (tSqlParserToken == null)
+			TSqlParserToken joinToken = join.GetNonWhitespaceTokensBeforeFragment().FirstNonComment().IfOfType(TSqlTokenType.Join);
+			if (joinToken == null)
 			{
 				return null;
 			}
-			TSqlParserToken tSqlParserToken2 = join.GetNonWhitespaceTokensBeforeToken(tSqlParserToken).FirstNonComment().IfOfType(s_JoinTokenTypes);
-			if (tSqlParserToken2 == null)
+			TSqlParserToken keywordBeforeJoin = join.GetNonWhitespaceTokensBeforeToken(joinToken).FirstNonComment().IfOfType(s_JoinTokenTypes);
+			if (keywordBeforeJoin == null)
 			{
-				return tSqlParserToken;
+				return joinToken;
 			}
-			TSqlParserToken tSqlParserToken3 = join.GetNonWhitespaceTokensBeforeToken(tSqlParserToken2).FirstNonComment().IfOfType(s_JoinTokenTypes);
-			if (tSqlParserToken3 == null)
+			TSqlParserToken firstJoinKeyword = join.GetNonWhitespaceTokensBeforeToken(keywordBeforeJoin).FirstNonComment().IfOfType(s_JoinTokenTypes);
+			if (firstJoinKeyword == null)
 			{
-				return tSqlParserToken2;
+				return keywordBeforeJoin;
 			}
-			return tSqlParserToken3;
+			return firstJoinKeyword;
 		}
 	}
 }
