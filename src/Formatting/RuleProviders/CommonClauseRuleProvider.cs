@@ -35,11 +35,11 @@ namespace Format.Engine.Formatting.RuleProviders
             _options = options;
             // The output list passes no overrides. The FROM, WHERE and GROUP BY/ORDER BY providers
             // differ only in their first-item break type option.
-            _outputListRuleProvider = new ListRuleProvider(_alignments, _options, new BreakType?(), new BreakType?(), new bool?(), new bool?());
-            _intoColumnsParenthesisedListRuleProvider = new ParenthesisedListRuleProvider(_alignments, _options, null, null);
-            _fromClauseListRuleProvider = new ListRuleProvider(_alignments, _options, new BreakType?(_options.FromClauseFirstItemBreakType), new BreakType?(), new bool?(), new bool?());
-            _whereClauseListRuleProvider = new ListRuleProvider(_alignments, _options, new BreakType?(_options.WhereClauseFirstItemBreakType), new BreakType?(), new bool?(), new bool?());
-            _groupByOrderByClauseListRuleProvider = new ListRuleProvider(_alignments, _options, new BreakType?(_options.GroupByOrderByFirstItemBreakType), new BreakType?(), new bool?(), new bool?());
+            _outputListRuleProvider = new ListRuleProvider(_alignments, _options);
+            _intoColumnsParenthesisedListRuleProvider = new ParenthesisedListRuleProvider(_alignments, _options);
+            _fromClauseListRuleProvider = new ListRuleProvider(_alignments, _options, _options.FromClauseFirstItemBreakType);
+            _whereClauseListRuleProvider = new ListRuleProvider(_alignments, _options, _options.WhereClauseFirstItemBreakType);
+            _groupByOrderByClauseListRuleProvider = new ListRuleProvider(_alignments, _options, _options.GroupByOrderByFirstItemBreakType);
             _aliasRuleProvider = new AliasRuleProvider(_alignments, _options);
         }
         
@@ -47,38 +47,28 @@ namespace Format.Engine.Formatting.RuleProviders
         {
             TSqlFragment clauseSpecification = GetClauseSpecification();
             AlignmentSet alignmentSet = _alignments.GetAlignmentSet(clauseSpecification);
-            TSqlParserToken arg = clauseSpecification.GetNonWhitespaceTokens().FirstNonComment();
-            TSqlParserToken ignore = fragment.GetNonWhitespaceTokens().FirstTokenOfType(new TSqlTokenType[]
-            {
-                TSqlTokenType.From
-            });
-            AlignmentSet orCreateAlignmentSet = _alignments.GetOrCreateAlignmentSet(ignore);
-            orCreateAlignmentSet.SetRelativeAlignment(arg, _options.ClauseAlignment.AsAlignmentType());
-            orCreateAlignmentSet.IndentClause(_options);
-            TSqlParserToken arg2 = fragment.TableReferences.GetNonWhitespaceTokens<TableReference>().FirstNonComment();
-            alignmentSet.GetBreakerWithName("Clause").BreakOn(ignore);
+            TSqlParserToken firstSpecificationToken = clauseSpecification.GetNonWhitespaceTokens().FirstNonComment();
+            TSqlParserToken fromToken = fragment.GetNonWhitespaceTokens().FirstTokenOfType(TSqlTokenType.From);
+            AlignmentSet fromAlignmentSet = _alignments.GetOrCreateAlignmentSet(fromToken);
+            fromAlignmentSet.SetRelativeAlignment(firstSpecificationToken, _options.ClauseAlignment.AsAlignmentType());
+            fromAlignmentSet.IndentClause(_options);
+            TSqlParserToken firstTableToken = fragment.TableReferences.GetNonWhitespaceTokens().FirstNonComment();
+            alignmentSet.GetBreakerWithName("Clause").BreakOn(fromToken);
             // When the table references start with a parenthesis, alias formatting and the forced
             // chop for joins are skipped. Only the alignment point and list alignment below still
             // apply.
-            if (!arg2.IsOfType(new TSqlTokenType[]
+            if (!firstTableToken.IsOfType(TSqlTokenType.LeftParenthesis))
             {
-                TSqlTokenType.LeftParenthesis
-            }))
-            {
-                using (IEnumerator<TableReferenceWithAlias> enumerator = fragment.TableReferences.OfType<TableReferenceWithAlias>().GetEnumerator())
+                foreach (TableReferenceWithAlias table in fragment.TableReferences.OfType<TableReferenceWithAlias>())
                 {
-                    while (enumerator.MoveNext())
-                    {
-                        TableReferenceWithAlias table = enumerator.Current;
-                        this._aliasRuleProvider.FormatAliases(table);
-                    }
+                    _aliasRuleProvider.FormatAliases(table);
                 }
                 // With ChopIfLongOrMultipleItems, any join forces a break before the first table.
                 // A FROM with one joined pair is treated as multiple items even though it is a
                 // single table reference.
-                if (this._options.FromClauseFirstItemBreakType == BreakType.ChopIfLongOrMultipleItems && fragment.TableReferences.OfType<JoinTableReference>().Any<JoinTableReference>())
+                if (_options.FromClauseFirstItemBreakType == BreakType.ChopIfLongOrMultipleItems && fragment.TableReferences.OfType<JoinTableReference>().Any())
                 {
-                    this._alignments.GetOrCreateAlignmentSet(fragment).AddBreakRule(BreakType.ChopAlways, null, 0).BreakOn(arg2);
+                    _alignments.GetOrCreateAlignmentSet(fragment).AddBreakRule(BreakType.ChopAlways, null, 0).BreakOn(firstTableToken);
                 }
             }
             VerticallyLinkedTokensRule verticallyLinkedTokensRule;
@@ -93,8 +83,8 @@ namespace Format.Engine.Formatting.RuleProviders
             {
                 verticallyLinkedTokensRule = _alignments.GetOrCreateAlignmentSet(fragment).AddVerticallyLinkedTokens("Items", true, false);
             }
-            verticallyLinkedTokensRule.AddAlignmentPoint(arg2);
-            _fromClauseListRuleProvider.AlignTo(fragment.TableReferences, arg, true);
+            verticallyLinkedTokensRule.AddAlignmentPoint(firstTableToken);
+            _fromClauseListRuleProvider.AlignTo(fragment.TableReferences, firstSpecificationToken, true);
             AlignAssignments(fragment);
         }
 
@@ -137,13 +127,12 @@ namespace Format.Engine.Formatting.RuleProviders
 
         private static void ExtractJoinOperatorTokens(QualifiedJoin join, VerticallyLinkedTokensRule assignmentsList)
         {
-            QualifiedJoin join2;
             // Chained joins nest on the left, so recursing into FirstTableReference first adds the
             // ON operators of earlier joins before later ones. With A JOIN B ON x=y JOIN C ON z=w,
             // the '=' of x=y is added before the one of z=w.
-            if ((join2 = (join.FirstTableReference as QualifiedJoin)) != null)
+            if (join.FirstTableReference is QualifiedJoin firstJoin)
             {
-                CommonClauseRuleProvider.ExtractJoinOperatorTokens(join2, assignmentsList);
+                ExtractJoinOperatorTokens(firstJoin, assignmentsList);
             }
             foreach (TSqlParserToken alignmentToken in join.SearchCondition.GetOperatorTokens())
             {
@@ -164,55 +153,51 @@ namespace Format.Engine.Formatting.RuleProviders
         private void AlignBooleanClause(TSqlFragment clause, BooleanExpression searchCondition)
         {
             TSqlFragment fragment = GetClauseSpecification();
-            TSqlParserToken arg = fragment.GetNonWhitespaceTokens().FirstNonComment();
+            TSqlParserToken firstSpecificationToken = fragment.GetNonWhitespaceTokens().FirstNonComment();
             AlignmentSet alignmentSet = _alignments.GetAlignmentSet(fragment);
-            TSqlParserToken arg2 = clause.GetNonWhitespaceTokens().FirstNonComment();
-            alignmentSet.GetBreakerWithName("Clause").BreakOn(arg2);
-            AlignmentSet orCreateAlignmentSet = _alignments.GetOrCreateAlignmentSet(arg2);
-            orCreateAlignmentSet.SetRelativeAlignment(arg, _options.ClauseAlignment.AsAlignmentType());
-            orCreateAlignmentSet.IndentClause(_options);
+            TSqlParserToken clauseToken = clause.GetNonWhitespaceTokens().FirstNonComment();
+            alignmentSet.GetBreakerWithName("Clause").BreakOn(clauseToken);
+            AlignmentSet clauseAlignmentSet = _alignments.GetOrCreateAlignmentSet(clauseToken);
+            clauseAlignmentSet.SetRelativeAlignment(firstSpecificationToken, _options.ClauseAlignment.AsAlignmentType());
+            clauseAlignmentSet.IndentClause(_options);
             // An extra indent level is added unless the statement is the SELECT of a
             // SelectInsertSource. So a WHERE in a plain query gets two IndentClause calls, and one
             // under INSERT ... SELECT gets one.
             if (!IsQueryASubclause(fragment))
             {
-                orCreateAlignmentSet.IndentClause(_options);
+                clauseAlignmentSet.IndentClause(_options);
             }
             // A WHERE or HAVING without a condition still gets its keyword break and indent, but
             // no item rules.
             if (searchCondition != null)
             {
-                TSqlParserToken key = searchCondition.GetNonWhitespaceTokens().FirstNonComment();
+                TSqlParserToken firstConditionToken = searchCondition.GetNonWhitespaceTokens().FirstNonComment();
                 // Zero whitespace is set on the first token of the condition.
-                _alignments.GetOrCreateAlignmentSet(key).SetWhitespace(0, false, false, true);
-                bool flag = ShouldTreatSearchConditionAsMultipleItems(searchCondition);
+                _alignments.GetOrCreateAlignmentSet(firstConditionToken).SetWhitespace(0, false, false, true);
+                bool isMultipleItems = ShouldTreatSearchConditionAsMultipleItems(searchCondition);
                 // An IN, AND/OR, BETWEEN or EXISTS condition counts as two items rather than one.
                 // This can make the first-item break rule trigger where a single comparison would
                 // stay on the WHERE line.
-                int value = flag ? 2 : 1;
-                _alignments.GetOrCreateAlignmentSet(clause).AddBreakRule(_options.WhereClauseFirstItemBreakType, null, value).BreakOn(key);
+                int itemCount = isMultipleItems ? 2 : 1;
+                _alignments.GetOrCreateAlignmentSet(clause).AddBreakRule(_options.WhereClauseFirstItemBreakType, null, itemCount).BreakOn(firstConditionToken);
                 VerticallyLinkedTokensRule verticallyLinkedTokensRule = alignmentSet.GetVerticalAlignerWithName("Items");
                 // The condition's first token joins the shared "Items" column only when both
                 // clause-item and list-item alignment are enabled.
                 if (_options.VerticallyAlignClauseItems && _options.VerticallyAlignListItems)
                 {
-                    verticallyLinkedTokensRule.AddAlignmentPoint(key);
+                    verticallyLinkedTokensRule.AddAlignmentPoint(firstConditionToken);
                 }
-                _whereClauseListRuleProvider.AlignTo(searchCondition.ToList(), arg, true);
-                BooleanTernaryExpression booleanTernaryExpression;
+                _whereClauseListRuleProvider.AlignTo(searchCondition.ToList(), firstSpecificationToken, true);
                 // For BETWEEN, the BETWEEN keyword is positioned relative to the statement like a
                 // clause keyword. The same subclause rule decides its extra indent.
-                if ((booleanTernaryExpression = (searchCondition as BooleanTernaryExpression)) != null)
+                if (searchCondition is BooleanTernaryExpression booleanTernaryExpression)
                 {
-                    TSqlParserToken key2 = booleanTernaryExpression.GetNonWhitespaceTokens().FirstTokenOfType(new TSqlTokenType[]
-                    {
-                        TSqlTokenType.Between
-                    });
-                    AlignmentSet orCreateAlignmentSet2 = _alignments.GetOrCreateAlignmentSet(key2);
-                    orCreateAlignmentSet2.SetRelativeAlignment(arg, _options.ClauseAlignment.AsAlignmentType());
+                    TSqlParserToken betweenToken = booleanTernaryExpression.GetNonWhitespaceTokens().FirstTokenOfType(TSqlTokenType.Between);
+                    AlignmentSet betweenAlignmentSet = _alignments.GetOrCreateAlignmentSet(betweenToken);
+                    betweenAlignmentSet.SetRelativeAlignment(firstSpecificationToken, _options.ClauseAlignment.AsAlignmentType());
                     if (!IsQueryASubclause(fragment))
                     {
-                        orCreateAlignmentSet2.IndentClause(_options);
+                        betweenAlignmentSet.IndentClause(_options);
                     }
                     // When breaking before BETWEEN is preferred, the start of the second
                     // expression also joins the "Items" column.
@@ -226,17 +211,17 @@ namespace Format.Engine.Formatting.RuleProviders
                 {
                     // Operator tokens are sorted into token order so that alignment points are
                     // added in source order, whatever order GetOperatorTokens returns them in.
-                    List<TSqlParserToken> array = searchCondition.GetOperatorTokens().OrderBy(token => token, new TokenComparer()).ToList();
-                    if (array.Any<TSqlParserToken>())
+                    List<TSqlParserToken> operatorTokens = searchCondition.GetOperatorTokens().OrderBy(token => token, new TokenComparer()).ToList();
+                    if (operatorTokens.Any())
                     {
-                        VerticallyLinkedTokensRule verticallyLinkedTokensRule2 = _alignments.GetOrCreateAlignmentSet(array.AsTokenRange()).AddVerticallyLinkedTokens(null, false, false);
+                        VerticallyLinkedTokensRule operatorAligner = _alignments.GetOrCreateAlignmentSet(operatorTokens.AsTokenRange()).AddVerticallyLinkedTokens(null, false, false);
                         // The aligner is created whenever operators exist, but points are added
                         // only when comparison-operator alignment is enabled.
-                        foreach (TSqlParserToken alignmentToken in array)
+                        foreach (TSqlParserToken alignmentToken in operatorTokens)
                         {
                             if (_options.VerticallyAlignComparisonOperators)
                             {
-                                verticallyLinkedTokensRule2.AddAlignmentPoint(alignmentToken);
+                                operatorAligner.AddAlignmentPoint(alignmentToken);
                             }
                         }
                     }
@@ -254,105 +239,90 @@ namespace Format.Engine.Formatting.RuleProviders
 
         public void ProvideFor(GroupByClause fragment)
         {
-            TSqlParserToken firstToken = fragment.GetNonWhitespaceTokens().FirstTokenOfType(new TSqlTokenType[]
-            {
-                TSqlTokenType.Group
-            });
-            AlignGroupByOrderBy<GroupingSpecification>(fragment, firstToken, fragment.GroupingSpecifications);
+            TSqlParserToken firstToken = fragment.GetNonWhitespaceTokens().FirstTokenOfType(TSqlTokenType.Group);
+            AlignGroupByOrderBy(fragment, firstToken, fragment.GroupingSpecifications);
         }
 
         public void ProvideFor(OrderByClause fragment)
         {
-            TSqlParserToken firstToken = fragment.GetNonWhitespaceTokens().FirstTokenOfType(new TSqlTokenType[]
-            {
-                TSqlTokenType.Order
-            });
-            AlignGroupByOrderBy<ExpressionWithSortOrder>(fragment, firstToken, fragment.OrderByElements);
+            TSqlParserToken firstToken = fragment.GetNonWhitespaceTokens().FirstTokenOfType(TSqlTokenType.Order);
+            AlignGroupByOrderBy(fragment, firstToken, fragment.OrderByElements);
         }
 
         private void AlignGroupByOrderBy<TFragmentType>(TSqlFragment clause, TSqlParserToken firstToken, IList<TFragmentType> elements) where TFragmentType : TSqlFragment
         {
             TSqlFragment clauseSpecification = GetClauseSpecification();
-            TSqlParserToken tSqlParserToken;
+            TSqlParserToken alignmentToken;
             // Inside OVER or WITHIN GROUP, the items are aligned to the first token after the
             // opening parenthesis. No clause break or first-token indent is applied there, so the
             // clause stays inside the parentheses.
             if (clauseSpecification is OverClause || clauseSpecification is WithinGroupClause)
             {
-                tSqlParserToken = clauseSpecification.GetNonWhitespaceTokensAfterToken(clauseSpecification.ContainingParentheses().Start, false).FirstNonComment();
-                _groupByOrderByClauseListRuleProvider.AlignTo(elements, tSqlParserToken, true);
+                alignmentToken = clauseSpecification.GetNonWhitespaceTokensAfterToken(clauseSpecification.ContainingParentheses().Start, false).FirstNonComment();
+                _groupByOrderByClauseListRuleProvider.AlignTo(elements, alignmentToken, true);
                 return;
             }
-            tSqlParserToken = clauseSpecification.GetNonWhitespaceTokens().FirstNonComment();
-            _groupByOrderByClauseListRuleProvider.AlignTo(elements, tSqlParserToken, true);
+            alignmentToken = clauseSpecification.GetNonWhitespaceTokens().FirstNonComment();
+            _groupByOrderByClauseListRuleProvider.AlignTo(elements, alignmentToken, true);
             AlignmentSet alignmentSet = _alignments.GetAlignmentSet(clauseSpecification);
             alignmentSet.GetBreakerWithName("Clause").BreakOn(firstToken);
-            this.AlignFirstToken(clauseSpecification, firstToken, tSqlParserToken);
+            AlignFirstToken(clauseSpecification, firstToken, alignmentToken);
             // GROUP BY and ORDER BY items join the shared "Items" column only when clauses are
             // left-aligned and both vertical options are on.
             if (_options.ClauseAlignment.IsLeftAligned() && _options.VerticallyAlignClauseItems && _options.VerticallyAlignListItems)
             {
-                alignmentSet.GetVerticalAlignerWithName("Items").AddAlignmentPoint(elements.GetNonWhitespaceTokens<TFragmentType>().FirstNonComment());
+                alignmentSet.GetVerticalAlignerWithName("Items").AddAlignmentPoint(elements.GetNonWhitespaceTokens().FirstNonComment());
             }
         }
 
         private void AlignFirstToken(TSqlFragment parent, TSqlParserToken firstToken, TSqlParserToken alignmentToken)
         {
-            bool flag = IsQueryASubclause(parent);
-            AlignmentSet orCreateAlignmentSet = _alignments.GetOrCreateAlignmentSet(firstToken);
-            orCreateAlignmentSet.SetRelativeAlignment(alignmentToken, _options.ClauseAlignment.AsAlignmentType());
-            orCreateAlignmentSet.IndentClause(_options);
-            if (!flag)
+            bool isSubclause = IsQueryASubclause(parent);
+            AlignmentSet firstTokenAlignmentSet = _alignments.GetOrCreateAlignmentSet(firstToken);
+            firstTokenAlignmentSet.SetRelativeAlignment(alignmentToken, _options.ClauseAlignment.AsAlignmentType());
+            firstTokenAlignmentSet.IndentClause(_options);
+            if (!isSubclause)
             {
-                orCreateAlignmentSet.IndentClause(_options);
+                firstTokenAlignmentSet.IndentClause(_options);
             }
             // Right alignment to the statement needs a third indent level, but again only outside
             // a SelectInsertSource SELECT. A left-aligned top-level clause gets 2 calls and a
             // right-aligned one gets 3.
-            if (_options.ClauseAlignment == ClauseAlignment.RightAlignedToStatement && !flag)
+            if (_options.ClauseAlignment == ClauseAlignment.RightAlignedToStatement && !isSubclause)
             {
-                orCreateAlignmentSet.IndentClause(_options);
+                firstTokenAlignmentSet.IndentClause(_options);
             }
         }
 
         public void ProvideFor(OutputClause fragment)
         {
             TSqlFragment clauseSpecification = GetClauseSpecification();
-            TSqlParserToken arg = clauseSpecification.GetNonWhitespaceTokens().FirstNonComment();
-            TSqlParserToken token = fragment.GetNonWhitespaceTokens().FirstIdentifierToken(new string[]
-            {
-                "OUTPUT"
-            });
-            _alignments.GetAlignmentSet(clauseSpecification).GetBreakerWithName("Clause").BreakOn(token);
-            _outputListRuleProvider.AlignTo(fragment.SelectColumns, arg, true);
+            TSqlParserToken firstSpecificationToken = clauseSpecification.GetNonWhitespaceTokens().FirstNonComment();
+            TSqlParserToken outputToken = fragment.GetNonWhitespaceTokens().FirstIdentifierToken("OUTPUT");
+            _alignments.GetAlignmentSet(clauseSpecification).GetBreakerWithName("Clause").BreakOn(outputToken);
+            _outputListRuleProvider.AlignTo(fragment.SelectColumns, firstSpecificationToken, true);
         }
 
         public void ProvideFor(OutputIntoClause fragment)
         {
             TSqlFragment clauseSpecification = GetClauseSpecification();
-            TSqlParserToken token = fragment.GetNonWhitespaceTokens().FirstIdentifierToken(new string[]
-            {
-                "OUTPUT"
-            });
+            TSqlParserToken outputToken = fragment.GetNonWhitespaceTokens().FirstIdentifierToken("OUTPUT");
             // INTO is taken only if it is the last non-comment token before the target table.
             // Otherwise IfOfType yields no token.
-            TSqlParserToken token2 = fragment.IntoTable.GetNonWhitespaceTokensBeforeFragment().FirstNonComment().IfOfType(new TSqlTokenType[]
-            {
-                TSqlTokenType.Into
-            });
-            BreakRule breakerWithName = _alignments.GetAlignmentSet(clauseSpecification).GetBreakerWithName("Clause");
-            breakerWithName.BreakOn(token);
-            breakerWithName.BreakOn(token2);
+            TSqlParserToken intoToken = fragment.IntoTable.GetNonWhitespaceTokensBeforeFragment().FirstNonComment().IfOfType(TSqlTokenType.Into);
+            BreakRule clauseBreaker = _alignments.GetAlignmentSet(clauseSpecification).GetBreakerWithName("Clause");
+            clauseBreaker.BreakOn(outputToken);
+            clauseBreaker.BreakOn(intoToken);
             // The first output column gets a break rule using the general first-list-item option,
             // with an item count of 0.
-            _alignments.GetOrCreateAlignmentSet(fragment).AddBreakRule(_options.FirstListItemBreakType, null, 0).BreakOn(fragment.SelectColumns.GetNonWhitespaceTokens<SelectElement>().FirstNonComment());
+            _alignments.GetOrCreateAlignmentSet(fragment).AddBreakRule(_options.FirstListItemBreakType, null, 0).BreakOn(fragment.SelectColumns.GetNonWhitespaceTokens().FirstNonComment());
             // OUTPUT INTO columns are aligned to the OUTPUT keyword, not to the statement's first
             // token as in a plain OUTPUT clause.
-            _outputListRuleProvider.AlignTo(fragment.SelectColumns, token, true);
+            _outputListRuleProvider.AlignTo(fragment.SelectColumns, outputToken, true);
             // The parenthesised INTO column list is aligned only when columns are given.
-            if (fragment.IntoTableColumns.Any<ColumnReferenceExpression>())
+            if (fragment.IntoTableColumns.Any())
             {
-                _intoColumnsParenthesisedListRuleProvider.AlignListTo(fragment.IntoTableColumns, token);
+                _intoColumnsParenthesisedListRuleProvider.AlignListTo(fragment.IntoTableColumns, outputToken);
             }
         }
 
@@ -361,14 +331,8 @@ namespace Format.Engine.Formatting.RuleProviders
             TSqlFragment clauseSpecification = GetClauseSpecification();
             // The FOR keyword may not be among the ForClause's own tokens. If it is not the first
             // one there, it is searched for in the tokens before the fragment.
-            TSqlParserToken key = fragment.GetNonWhitespaceTokens().FirstNonComment().IfOfType(new TSqlTokenType[]
-            {
-                TSqlTokenType.For
-            }) ?? fragment.GetNonWhitespaceTokensBeforeFragment().FirstTokenOfType(new TSqlTokenType[]
-            {
-                TSqlTokenType.For
-            });
-            _alignments.GetAlignmentSet(clauseSpecification).GetBreakerWithName("Clause").BreakOn(key);
+            TSqlParserToken forToken = fragment.GetNonWhitespaceTokens().FirstNonComment().IfOfType(TSqlTokenType.For) ?? fragment.GetNonWhitespaceTokensBeforeFragment().FirstTokenOfType(TSqlTokenType.For);
+            _alignments.GetAlignmentSet(clauseSpecification).GetBreakerWithName("Clause").BreakOn(forToken);
         }
 
         public void ProvideFor(ExpressionWithSortOrder fragment)
@@ -377,12 +341,8 @@ namespace Format.Engine.Formatting.RuleProviders
             // finds the trailing keyword rather than a token inside the expression.
             if (fragment.SortOrder != SortOrder.NotSpecified)
             {
-                TSqlParserToken token = fragment.GetNonWhitespaceTokensReversed().FirstTokenOfType(new TSqlTokenType[]
-                {
-                    TSqlTokenType.Asc,
-                    TSqlTokenType.Desc
-                });
-                _alignments.GetOrCreateAlignmentSet(token).SetWhitespace(new BeforeAndAfter(true, false));
+                TSqlParserToken sortOrderToken = fragment.GetNonWhitespaceTokensReversed().FirstTokenOfType(TSqlTokenType.Asc, TSqlTokenType.Desc);
+                _alignments.GetOrCreateAlignmentSet(sortOrderToken).SetWhitespace(new BeforeAndAfter(true, false));
             }
         }
 
