@@ -18,7 +18,7 @@ namespace Format.Engine.Formatting.RuleProviders
 		public void ProvideFor(LikePredicate fragment)
 		{
 			// LIKE is the first LIKE token after the left operand, so NOT LIKE still targets LIKE.
-			TSqlParserToken targetedToken = fragment.FirstExpression.GetNonWhitespaceTokensAfterFragment().FirstTokenOfType(new TSqlTokenType[1] { TSqlTokenType.Like });
+			TSqlParserToken targetedToken = fragment.FirstExpression.GetNonWhitespaceTokensAfterFragment().FirstTokenOfType(TSqlTokenType.Like);
 			// Forces one space on each side of LIKE.
 			_alignments.GetOrCreateAlignmentSet(targetedToken).SetWhitespace(new BeforeAndAfter(true));
 		}
