@@ -143,7 +143,7 @@ namespace Format.Engine.Formatting.RuleProviders
             // empty option list.
             if (options.Any())
             {
-                var tableSet = _alignments.GetOrCreateAlignmentSet((TokenRange) fragment);
+                var tableSet = _alignments.GetOrCreateAlignmentSet(fragment);
                 var breakRule = tableSet.AddBreakRuleForClauses();
 
                 foreach (var tableOption in options)

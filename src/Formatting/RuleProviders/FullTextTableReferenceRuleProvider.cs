@@ -34,7 +34,7 @@ namespace Format.Engine.Formatting.RuleProviders
             {
                 // The fake fragment starts at the LANGUAGE keyword, so the keyword stays with its
                 // value when the list is chopped.
-                var fakeLanguageFragment = ((TSqlFragment)fragment.Language).AsFakeFragmentWithStart("LANGUAGE");
+                var fakeLanguageFragment = fragment.Language.AsFakeFragmentWithStart("LANGUAGE");
                 parameters.Add(fakeLanguageFragment);
             }
 

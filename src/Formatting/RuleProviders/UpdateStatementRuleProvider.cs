@@ -29,7 +29,7 @@ namespace Format.Engine.Formatting.RuleProviders
 
         public void ProvideFor(UpdateSpecification fragment)
         {
-            var alignmentSet = _alignments.GetOrCreateAlignmentSet((TSqlFragment)fragment);
+            var alignmentSet = _alignments.GetOrCreateAlignmentSet(fragment);
             alignmentSet.SetCollapseForDml(_options);
 
             var clauseBreaker = alignmentSet.AddBreakRuleForClauses();
