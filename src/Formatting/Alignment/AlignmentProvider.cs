@@ -18,7 +18,7 @@ namespace Format.Engine.Formatting.Alignment
 		/// <summary>
 		/// A token type no real token has, marking the virtual token before the first one.
 		/// </summary>
-		private const TSqlTokenType StartOfScriptTokenType = (TSqlTokenType)int.MinValue;
+		internal const TSqlTokenType StartOfScriptTokenType = (TSqlTokenType)int.MinValue;
 
 		private readonly Dictionary<TSqlParserToken, CalculatedAlignment> _calculatedAlignmentsMap = new Dictionary<TSqlParserToken, CalculatedAlignment>();
 		private readonly AlignmentSets _alignmentSets;

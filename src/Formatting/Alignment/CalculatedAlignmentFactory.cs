@@ -89,8 +89,8 @@ namespace Format.Engine.Formatting.Alignment
 					}
 				}
 			}
-			// A previous token whose type reads as int.MinValue skips break rules entirely.
-			if ((int)previousToken.TokenType != int.MinValue &&
+			// The token after the start-of-script marker skips break rules entirely.
+			if (previousToken.TokenType != AlignmentProvider.StartOfScriptTokenType &&
 				(!calculatedAlignment.ShouldCollapse || shouldIgnoreSpaceBeforeToken))
 			{
 				RunBreakRules(token, alignmentSetsOnToken, calculatedAlignment);
