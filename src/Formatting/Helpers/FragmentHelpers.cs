@@ -37,9 +37,8 @@ namespace Format.Engine.Formatting.Helpers
         }
 
         /// <summary>
-        /// Widens or narrows the fragment to the nearest enclosing parentheses around what its
-        /// children cover. The visitor's first and last tokens are the starting point, and the
-        /// search runs outward from them.
+        /// Sets the fragment to the parentheses that its children contain. The visitor's first and
+        /// last tokens are the starting point, and the search runs inward from them.
         /// </summary>
         public static void PopulateTokenInformationFromContainedParentheses(this TSqlFragment fragment)
         {

@@ -77,8 +77,8 @@ namespace Format.Engine.Formatting.RuleProviders
             {
                 // The first WITH inside the replica list is taken as a clause break point for each
                 // replica's options.
-                var replicaOn = fragment.Replicas.GetNonWhitespaceTokens().FirstTokenOfType(TSqlTokenType.With);
-                clauseBreaker.BreakOn(replicaOn);
+                var firstReplicaWith = fragment.Replicas.GetNonWhitespaceTokens().FirstTokenOfType(TSqlTokenType.With);
+                clauseBreaker.BreakOn(firstReplicaWith);
                 _listRuleProvider.AlignTo(fragment.Replicas, name, true);
             }
         }
