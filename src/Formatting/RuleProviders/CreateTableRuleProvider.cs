@@ -50,14 +50,8 @@ namespace Format.Engine.Formatting.RuleProviders
             // nothing to align.
             if (fragment.OnFileGroupOrPartitionScheme != null)
             {
-                var tokenStream = fragment.ScriptTokenStream;
-                var onIndex = fragment.OnFileGroupOrPartitionScheme.FirstTokenIndex;
-                while (tokenStream[onIndex].TokenType != TSqlTokenType.On)
-                {
-                    onIndex--;
-                }
-
-                var onToken = tokenStream[onIndex];
+                var onToken = fragment.OnFileGroupOrPartitionScheme.GetNonWhitespaceTokensBeforeFragment()
+                    .FirstTokenOfType(TSqlTokenType.On);
                 var onFileSetAlignmentSet = _alignments.GetOrCreateAlignmentSet(onToken);
                 onFileSetAlignmentSet.SetWhitespace(0, true);
 
