@@ -82,10 +82,10 @@ namespace Format.Engine.Formatting.RuleProviders
             
             if (fragment.IdentityOptions is not null && fragment.IdentityOptions.IsIdentityNotForReplication)
             {
-                // The range runs from the last NOT before the first REPLICATION to that REPLICATION
-                // in the column's tokens, so an earlier NOT, such as in NOT NULL, is skipped.
+                // The range runs from the nearest NOT before the first REPLICATION to that
+                // REPLICATION, so an earlier NOT, such as in NOT NULL, is skipped.
                 TSqlParserToken replicationToken = fragment.GetNonWhitespaceTokens().FirstTokenOfType(TSqlTokenType.Replication);
-                TSqlParserToken notToken = fragment.GetNonWhitespaceTokens().TakeWhile(t => t != replicationToken).Last(t => t.TokenType == TSqlTokenType.Not);
+                TSqlParserToken notToken = fragment.GetNonWhitespaceTokensBeforeToken(replicationToken).FirstTokenOfType(TSqlTokenType.Not);
                 lineBreakingFragments.Add(new TokenRange(notToken, replicationToken).AsFakeFragment(fragment.ScriptTokenStream));
             }
             
