@@ -68,6 +68,7 @@ namespace Format.Engine.Tests
                 Format("create function dbo.f(@c int) returns table as return (select Id from dbo.Orders where CustomerId = @c)"));
             Assert.EndsWith(Lines("return select Id", "       from dbo.Orders"), Format("create function dbo.g() returns table as return select Id from dbo.Orders"));
         }
+
         [Fact]
         public void OptionsAndColumnClausesBreakAtTheirOwnKeywords()
         {
